@@ -122,7 +122,7 @@ namespace ValraRa
             SelectedDevice = device;
             MainWindow.Instance.devManager.SetDataContext();
             // Any change on the device is reported as a change of SelectedDevice.
-            SelectedDevice.PropertyChanged += (o, e) => PropertyChanged(this, new PropertyChangedEventArgs("SelectedDevice"));
+            SelectedDevice.PropertyChanged += (o, e) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("SelectedDevice"));
             switch(SelectedDevice.Type)
             {
                 case Enums.DeviceType.YAW1:
@@ -337,6 +337,7 @@ namespace ValraRa
             catch (SocketException)
             {
                 Debug.WriteLine("Socket exception when connecting");
+                CustomProgressBar.HideBar();
             }
         }
 
@@ -372,7 +373,7 @@ namespace ValraRa
             }
         }
 
-        internal void StopDevice(bool park)
+        internal void StopDevice(bool park = false)
         {
             SendTCPMessage(Commands.STOP(park));
         }

@@ -6,8 +6,6 @@ using System.Threading;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Runtime.CompilerServices;
-using DalvoLio_Game_Engine.Library;
-using ValraRa.Logs;
 using System.Diagnostics;
 using YawGEAPI;
 using System.Windows.Threading;

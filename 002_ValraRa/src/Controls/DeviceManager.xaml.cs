@@ -55,5 +55,25 @@ namespace ValraRa.Controls
         {
             this.DataContext = YawController.Instance.SelectedDevice;
         }
+
+        private void Start_Click(object sender, RoutedEventArgs e)
+        {
+            YawController.Instance.StartDevice();
+        }
+
+        private void Stop_Click(object sender, RoutedEventArgs e)
+        {
+            YawController.Instance.StopDevice();
+        }
+
+        private void Park_Click(object sender, RoutedEventArgs e)
+        {
+            YawController.Instance.StopDevice(true);
+        }
+
+        private void Calibrate_Click(object sender, RoutedEventArgs e)
+        {
+            YawController.Instance.CalibrateDevice(true);
+        }
     }
 }

@@ -68,9 +68,9 @@ namespace ValraRa.Controls {
             DialogResult pathRes = DialogResult.OK;
             
             if(steamInstallStr != null) {
-                Controls.Dialog.Show($"Is this the right SteamVR drivers path? \n {steamPath}", DIALOG_TYPE.YES_NO, yes: (a) => {
+                Controls.Dialog.Show($"Is this the right SteamVR drivers path? \n {steamPath}", DIALOG_TYPE.YES_NO, _yes: (a) => {
                     InstallDrivers(steamPath);
-                }, no: (a) => {
+                }, _no: (a) => {
                         using (var fbd = new FolderBrowserDialog()) {
                             fbd.Description = "Please select SteamVR drivers Path (Steam/steamapps/common/steamVR/drivers)";
                             fbd.ShowNewFolderButton = false;
@@ -138,7 +138,7 @@ namespace ValraRa.Controls {
                         Helpers.ExtractToDirectory(tempPath, steamPath, true);
                     } catch (UnauthorizedAccessException) {
                         this.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() => {
-                            Controls.Dialog.Show("No permission to install drivers. Restart with admin privileges?", DIALOG_TYPE.YES_NO, yes: (a) => {
+                            Controls.Dialog.Show("No permission to install drivers. Restart with admin privileges?", DIALOG_TYPE.YES_NO, _yes: (a) => {
                                 Program.RestartApp(true);
                             });
                         }));

@@ -143,7 +143,7 @@ namespace ValraRa.Controls
                 // Battery is shown only for DALVOLIO_MOTION devices. Next, 3.55 V gives (0.55 /
                 // 1.10) * 100 = 50%; readings outside 3.0 to 4.1 V clamp to 0 or 100, and
                 // fractions are truncated.
-                BatteryVisibility = yawController.SelectedDevice.Type == DalvoLio_Game_Engine.Enums.SignalType.DALVOLIO_MOTION ? Visibility.Visible : Visibility.Hidden;
+                BatteryVisibility = yawController.SelectedDevice.Type == DeviceType.DALVOLIO_MOTION ? Visibility.Visible : Visibility.Hidden;
 
                 // Assume 3.0 V is empty and 4.1 V is full or 100%
                 BatteryPercent = (int)Helpers.ClampBetween((float)((UDPListener.TrackerData.battery - 3.00f) / 1.10) * 100f, 0f, 100f);

@@ -179,7 +179,7 @@ namespace ValraRa.Controls
         {
             USBComponent component = (sender as FrameworkElement).DataContext as USBComponent;
             ProfileMathWindow window =
-                new ProfileMathWindow(component.Math, USBManager.Instance.InputNames);
+                new ProfileMathWindow(component.Math, USBManager.Instance.InputNames, ComponentSource.USBSYS);
 
             // Same fade-around-modal order as the condition dialog.
             MainWindow.Instance.Fade(true);
