@@ -85,9 +85,13 @@ namespace YawGEAPI
                 && Condition.SequenceEqual(c.Condition) && Math.SequenceEqual(c.Math);
         }
 
+        /// <summary>
+        /// Every value is editable while the component sits in bound collections, so the hash
+        /// rests on the type alone and stays the same when a value changes.
+        /// </summary>
         public override int GetHashCode()
         {
-            return HashCode.Combine(Input_index, Output_index, MultiplierPos, MultiplierNeg, Offset, Type, Constant);
+            return GetType().GetHashCode();
         }
     }
 

@@ -193,6 +193,8 @@ namespace ValraRa
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
+            // The socket closed below reports a disconnect, which must not start discovery again.
+            discovering = true;
             if (InGame) StopGame();
             YawController.Instance.Destroy();
             DeviceSelect.Disable();
