@@ -129,7 +129,7 @@ namespace ValraRa
             ProfileManager.Instance.PluginSelected(game, name);
             description.SetValues(name, game.Description, null, game.PatchAble);
             axis.Refresh();
-            led.SetViewModelData(game.GetInputData(), ProfileManager.Instance.GetEffect());
+            RefreshProfiles();
             dashboard.ChangeInputs();
             library.RecalculateRecent();
             statusBar.GameName = name;
