@@ -78,7 +78,8 @@ namespace YawGEAPI
         {
             return obj is Profile_Component c && c.GetType() == GetType()
                 && Enabled == c.Enabled && Constant == c.Constant && Inverse == c.Inverse
-                && Input_index == c.Input_index && Output_index == c.Output_index
+                // A constant's input index carries no value.
+                && (Input_index == c.Input_index || Constant && c.Constant) && Output_index == c.Output_index
                 && MultiplierPos == c.MultiplierPos && MultiplierNeg == c.MultiplierNeg
                 && Offset == c.Offset && Deadzone == c.Deadzone && Smoothing == c.Smoothing
                 && Limit == c.Limit && Type == c.Type && Equals(Spikeflatter, c.Spikeflatter)

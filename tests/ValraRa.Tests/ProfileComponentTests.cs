@@ -1,3 +1,5 @@
+using System;
+using ValraRa.Base;
 using Xunit;
 using YawGEAPI;
 
@@ -44,6 +46,31 @@ namespace ValraRa.Tests
             clone.Math.Add(new ProfileMath { MathType = MathType.ABS });
             Assert.NotEqual(original, clone);
             Assert.Single(original.Math);
+        }
+
+        [Fact]
+        public void UsbRowsAlikeButForTheirControllerDiffer()
+        {
+            var row = new USBComponent(1, 2, 1, 1, 0, false, false, -1, 1) { UsbGuid = Guid.NewGuid() };
+            var other = (USBComponent)row.Clone();
+            Assert.Equal(row, other);
+
+            other.UsbGuid = Guid.NewGuid();
+            Assert.NotEqual(row, other);
+            Assert.NotEqual(new USBComponentCondition { UsbGuid = Guid.NewGuid() }, new USBComponentCondition { UsbGuid = Guid.NewGuid() });
+            Assert.NotEqual(new USBComponentMath { UsbGuid = Guid.NewGuid() }, new USBComponentMath { UsbGuid = Guid.NewGuid() });
+        }
+
+        [Fact]
+        public void ConstantEqualsItsCopyWithAnotherInputIndex()
+        {
+            var stored = new Profile_Component(0, 2, 0.5f, constant: true);
+            var shown = (Profile_Component)stored.Clone();
+            shown.Input_index = 9;
+            Assert.Equal(stored, shown);
+
+            stored.Constant = shown.Constant = false;
+            Assert.NotEqual(stored, shown);
         }
     }
 }

@@ -16,6 +16,10 @@ namespace ValraRa.Base
             : base(input, output, multiplierPos, multiplierNeg, offset, inverse, constant, limit, smoothing)
         {
         }
+
+        public override bool Equals(object obj) => base.Equals(obj) && UsbGuid == ((USBComponent)obj).UsbGuid;
+
+        public override int GetHashCode() => base.GetHashCode();
     }
 
     /// <summary>
@@ -24,6 +28,10 @@ namespace ValraRa.Base
     public class USBComponentCondition : ProfileCondition
     {
         public Guid UsbGuid { get; set; }
+
+        public override bool Equals(object obj) => base.Equals(obj) && UsbGuid == ((USBComponentCondition)obj).UsbGuid;
+
+        public override int GetHashCode() => base.GetHashCode();
     }
 
     /// <summary>
@@ -32,5 +40,9 @@ namespace ValraRa.Base
     public class USBComponentMath : ProfileMath
     {
         public Guid UsbGuid { get; set; }
+
+        public override bool Equals(object obj) => base.Equals(obj) && UsbGuid == ((USBComponentMath)obj).UsbGuid;
+
+        public override int GetHashCode() => base.GetHashCode();
     }
 }

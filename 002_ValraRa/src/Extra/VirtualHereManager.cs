@@ -4,6 +4,7 @@ using System.IO;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using ValraRa.Base;
 using YawGEAPI;
 
 namespace ValraRa.Extra
@@ -39,6 +40,9 @@ namespace ValraRa.Extra
                 Debug.WriteLine($"VirtualHere: using the hub of {name} at {ip}");
                 Run($"MANUAL HUB ADD,{ip}:7575");
                 Run("AUTO USE ALL");
+                // Give Windows time to attach the hub's devices, then look for controllers again.
+                Thread.Sleep(3000);
+                USBManager.Instance.VirtualHereNeeded = true;
             });
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using ValraRa.Base;
 using ValraRa.Enums;
@@ -44,7 +45,9 @@ namespace ValraRa.Windows
 
         private void Delete_Click(object sender, RoutedEventArgs e)
         {
-            Conditions.Remove((ProfileCondition)((FrameworkElement)sender).DataContext);
+            // Equal rows compare alike, so the clicked row is found by reference.
+            object row = ((FrameworkElement)sender).DataContext;
+            Conditions.RemoveAt(Conditions.ToList().FindIndex(c => ReferenceEquals(c, row)));
         }
 
         private void Close_Click(object sender, RoutedEventArgs e)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
+using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using ValraRa.Base;
@@ -46,7 +47,9 @@ namespace ValraRa.Windows
 
         private void Delete_Click(object sender, RoutedEventArgs e)
         {
-            Math.Remove((ProfileMath)((FrameworkElement)sender).DataContext);
+            // Equal steps compare alike, so the clicked step is found by reference.
+            object row = ((FrameworkElement)sender).DataContext;
+            Math.RemoveAt(Math.ToList().FindIndex(m => ReferenceEquals(m, row)));
         }
 
         private void Close_Click(object sender, RoutedEventArgs e)
