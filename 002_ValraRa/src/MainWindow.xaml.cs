@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Media;
 using ValraRa.Base;
 using ValraRa.Controls;
@@ -57,8 +58,7 @@ namespace ValraRa
             YawController.Instance.PropertyChanged += (o, e) => Dispatcher.BeginInvoke(() =>
                 statusBar.DeviceEdition = YawController.Instance.SelectedDevice.Edition.ToString());
 
-            discovering = true;
-            deviceSelect.TabSelected();
+            library.RecalculateRecent();
 
             // A profile file opened with the app is imported for its game.
             string profileFile = Environment.GetCommandLineArgs().Skip(1).FirstOrDefault(a => a.EndsWith(".yawgeprofile", StringComparison.OrdinalIgnoreCase));
@@ -77,6 +77,36 @@ namespace ValraRa
                     : type == NotificationType.SUCCESS ? Brushes.LightGreen : Brushes.White;
                 Instance.notification.Text = text;
             });
+        }
+
+        /// <summary>
+        /// The first search runs once the window is shown, since its port dialog is owned by it.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            SearchDevices();
+        }
+
+        /// <summary>
+        /// Selecting the Devices tab leaves the seat and searches again.
+        /// </summary>
+        private void Tabs_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.OriginalSource == tabs && devicesTab.IsSelected && IsLoaded) SearchDevices();
+        }
+
+        /// <summary>
+        /// Stops the game, disconnects and searches for seats, unless a search already runs.
+        /// </summary>
+        private void SearchDevices()
+        {
+            if (discovering) return;
+            discovering = true;
+            if (InGame) StopGame();
+            deviceSelect.TabSelected();
+            statusBar.DeviceName = "None";
+            statusBar.DeviceIP = string.Empty;
+            statusBar.DeviceEdition = string.Empty;
         }
 
         public void Fade(bool on)
@@ -105,12 +135,7 @@ namespace ValraRa
             Dispatcher.Invoke(() =>
             {
                 if (discovering) return;
-                discovering = true;
-                if (InGame) StopGame();
-                deviceSelect.TabSelected();
-                statusBar.DeviceName = "None";
-                statusBar.DeviceIP = string.Empty;
-                statusBar.DeviceEdition = string.Empty;
+                SearchDevices();
                 tabs.SelectedItem = devicesTab;
             });
         }
@@ -128,6 +153,7 @@ namespace ValraRa
             SelectedGame = game;
             ProfileManager.Instance.PluginSelected(game, name);
             description.SetValues(name, game.Description, null, game.PatchAble);
+            description.Visibility = Visibility.Visible;
             axis.Refresh();
             RefreshProfiles();
             dashboard.ChangeInputs();
@@ -148,11 +174,12 @@ namespace ValraRa
         }
 
         /// <summary>
-        /// Led shows the effect of the newly selected profile.
+        /// Led shows, and in game the seat plays, the effect of the newly selected profile.
         /// </summary>
         public void RefreshProfiles()
         {
             led.SetViewModelData(SelectedGame.GetInputData(), ProfileManager.Instance.GetEffect());
+            if (InGame) LEDEffects.Instance.Start(ProfileManager.Instance.GetEffect());
         }
 
         /// <summary>
@@ -193,10 +220,10 @@ namespace ValraRa
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            // The socket closed below reports a disconnect, which must not start discovery again.
+            // The socket closed on exit (App) reports a disconnect, which must not start discovery again.
             discovering = true;
             if (InGame) StopGame();
-            YawController.Instance.Destroy();
+            dashboard.StopTelemetry();
             DeviceSelect.Disable();
         }
     }

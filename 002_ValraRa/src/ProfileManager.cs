@@ -80,7 +80,6 @@ namespace ValraRa
         public ProfileManager(YawController controller)
         {
             this.controller = controller;
-            Instance = this;
 
             if (!Directory.Exists(Program.APPDATA_PATH + "/Profiles")) Directory.CreateDirectory(Program.APPDATA_PATH + "/Profiles");
 
@@ -91,6 +90,8 @@ namespace ValraRa
             int oulength = Enum.GetNames(typeof(Enums.OutputType)).Length;
             Debug.WriteLine("output array size: " + oulength);
             outputArray = new float[oulength];
+            // Set after the output array, which the memory-file thread reads.
+            Instance = this;
 
             DispatcherTimer aTimer = new DispatcherTimer();
             aTimer.Interval = TimeSpan.FromSeconds(0.2);

@@ -918,7 +918,8 @@ namespace ValraRa
                 while (mmfWriting)
                 {
                     if (settings == null) settings = Settings.Instance;
-                    if (settings != null)
+                    // ProfileManager is made after this thread starts.
+                    if (settings != null && ProfileManager.Instance != null)
                     {
                         if (Settings.Instance.MotionComp.MMFType == Enums.MMFType.GAMEDATA)
                         {

@@ -27,7 +27,9 @@ namespace ValraRa.Controls
 
         private void Analyze_Click(object sender, RoutedEventArgs e)
         {
-            new Analyze().ShowDialog();
+            new Analyze();
+            // Analyze closes itself, clearing Instance, when the seat can't be reached.
+            Analyze.Instance?.ShowDialog();
         }
 
         public DeviceManager()
