@@ -1,0 +1,43 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using ValraRa.Enums;
+using ValraRa.Model;
+
+namespace ValraRa.Controls
+{
+    /// <summary>
+    /// Edits the maps from the seat's arcade button events to system features. Every change is
+    /// saved to settings.dat at once.
+    /// </summary>
+    public partial class ArcadeButtons : UserControl
+    {
+        public ObservableCollection<EventFeatureMap> Maps => Settings.Instance.ButtonSystemSettings;
+        public Array FeatureTypes { get; } = Enum.GetValues(typeof(SYSTEM_FEATURE_TYPE));
+
+        public ArcadeButtons()
+        {
+            InitializeComponent();
+            DataContext = this;
+        }
+
+        private void Add_Click(object sender, RoutedEventArgs e)
+        {
+            Maps.Add(new EventFeatureMap { Feature = new SystemFeature() });
+            Settings.Instance.Save();
+        }
+
+        private void Delete_Click(object sender, RoutedEventArgs e)
+        {
+            Maps.Remove((EventFeatureMap)((FrameworkElement)sender).DataContext);
+            Settings.Instance.Save();
+        }
+
+        private void Changed(object sender, DataTransferEventArgs e)
+        {
+            Settings.Instance.Save();
+        }
+    }
+}
