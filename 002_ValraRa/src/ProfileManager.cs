@@ -310,13 +310,15 @@ namespace ValraRa
         {
             if (component.Enabled)
             {
-                if (!DoConditions(component.Condition)) return;
+                // A row that is skipped still takes its slot, like a disabled one.
+                if (!DoConditions(component.Condition)) { componentIndex++; return; }
 
                 if (component.Constant)
                 {
                     // A constant adds MultiplierPos straight to its output. It skips offset,
                     // deadzone, maths, smoothing and the componentOutput display.
                     outputArray[component.Output_index] += component.Inverse ? -component.MultiplierPos : component.MultiplierPos;
+                    componentIndex++;
                     return;
                 }
 
@@ -420,6 +422,8 @@ namespace ValraRa
                     //Calculate for USB
                     if (USBManager.Instance.Enabled)
                     {
+                        // USB slots follow the game ones, in game or not.
+                        currentComponentIndex = genericComponents.Count;
                         foreach (USBComponent c in usbComponents)
                         {
                             if (USBManager.Instance.Controllers.TryGetValue(c.UsbGuid, out JoystickView joystick))
@@ -427,6 +431,7 @@ namespace ValraRa
                                 float input = c.Constant ? c.MultiplierPos : USBManager.Instance.GetInputValue(c.UsbGuid, c.Input_index);
                                 CalculateComponent(c, input, ref currentComponentIndex);
                             }
+                            else currentComponentIndex++;
                         }                       
                     }
 

@@ -162,15 +162,18 @@ namespace ValraRa.Controls
             var comp = (Profile_Component)(((Button)sender).DataContext);
             // This only removes the component from the working copy. The change is persisted on
             // Save.
-            Debug.WriteLine($"Removed: {Components.Remove(comp)}");
+            Components.RemoveAt(IndexOfRow(comp));
         }
+
+        // Equal rows compare alike, so a clicked or dragged row is found by reference.
+        int IndexOfRow(object row) => Components.ToList().FindIndex(c => ReferenceEquals(c, row));
 
         private void Duplicate_Click(object sender, RoutedEventArgs e)
         {
             var comp = (Profile_Component)(((Button)sender).DataContext);
 
             // The clone goes directly after the original.
-            Components.Insert(Components.IndexOf(comp)+1, (Profile_Component)comp.Clone());
+            Components.Insert(IndexOfRow(comp)+1, (Profile_Component)comp.Clone());
         }
 
         private void Drop(object sender, DragEventArgs e)
@@ -183,13 +186,13 @@ namespace ValraRa.Controls
                 // source is removed. For example, with items A,B,C,D, dropping A on C gives index
                 // 2 and the result B,C,A,D (after the target). Dropping D on B gives index 1 and
                 // the result A,D,B,C (before the target).
-                int index = itemsControl.Items.IndexOf((sender as FrameworkElement).DataContext as Profile_Component);
+                int index = IndexOfRow((sender as FrameworkElement).DataContext);
 
                 //get underlying control Collection
                 var target = itemsControl.ItemsSource as ObservableCollection<Profile_Component>;
 
                 //remove and insert into new place
-                target.RemoveAt(target.IndexOf(source));
+                target.RemoveAt(IndexOfRow(source));
                 target.Insert(index, source);
             }
             else
@@ -252,6 +255,7 @@ namespace ValraRa.Controls
             ProfileManager.Instance.AddNewProfile(null);
             ProfileManager.Instance.SaveProfile();
             Refresh();
+            MainWindow.Instance.RefreshProfiles();
         }
 
         private void AddNewComponent_Click(object sender, RoutedEventArgs e)
@@ -282,6 +286,7 @@ namespace ValraRa.Controls
             Dialog.Show(LanguageDatabase.GetString("resetprof"), DIALOG_TYPE.YESNO, (a) => {
                 ProfileManager.Instance.ResetProfile();
                 Refresh();
+                MainWindow.Instance.RefreshProfiles();
             });
         }
 
@@ -290,6 +295,7 @@ namespace ValraRa.Controls
             ProfileManager.Instance.GetProfiles().Remove(comboBox.SelectedIndex);
             ProfileManager.Instance.SaveProfile();
             Refresh();
+            MainWindow.Instance.RefreshProfiles();
         }
 
         public void Save_Click(object sender, RoutedEventArgs e)
@@ -358,6 +364,7 @@ namespace ValraRa.Controls
                     {
                         pm.GetProfiles().Add(p, true);
                         Refresh();
+                        MainWindow.Instance.RefreshProfiles();
                         pm.SaveProfile();
                         MainWindow.ShowNotification(YawGEAPI.NotificationType.SUCCESS, string.Format(LanguageDatabase.GetString("addedprofile"), p.Name, MainWindow.Instance.SelectedName));
                     }

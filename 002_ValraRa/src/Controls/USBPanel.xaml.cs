@@ -11,6 +11,7 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
+using System.Linq;
 using ValraRa.Extra;
 using ValraRa.Windows;
 using ValraRa.Base;
@@ -55,17 +56,19 @@ namespace ValraRa.Controls
         {
             USBComponent comp = (sender as Button).DataContext as USBComponent;
 
-            // Remove returns false when the item is not in the list; that result is only logged.
-            Debug.WriteLine($"Removed: {USBManager.Instance.Components.Remove(comp)}");
+            USBManager.Instance.Components.RemoveAt(IndexOfRow(comp));
         }
+
+        // Equal rows compare alike, so a clicked or dragged row is found by reference.
+        static int IndexOfRow(object row) => USBManager.Instance.Components.ToList().FindIndex(c => ReferenceEquals(c, row));
 
         private void Duplicate_Click(object sender, RoutedEventArgs e)
         {
             USBComponent comp = (sender as Button).DataContext as USBComponent;
 
-            // The clone goes right after the original; if the original is not found, IndexOf gives
+            // The clone goes right after the original; if the original is not found, IndexOfRow gives
             // -1 and the clone goes first.
-            int index = USBManager.Instance.Components.IndexOf(comp) + 1;
+            int index = IndexOfRow(comp) + 1;
 
             var newComp = (USBComponent)comp.Clone();
 
@@ -82,10 +85,10 @@ namespace ValraRa.Controls
                 // The target index is taken before removal. With [A,B,C,D], dropping A on C
                 // removes A, then inserts at 2: [B,C,A,D], so a downward move lands after the
                 // target.
-                int target = itemsControl.Items.IndexOf(((sender as FrameworkElement).DataContext as USBComponent));
+                int target = IndexOfRow((sender as FrameworkElement).DataContext);
                 var parent = itemsControl.ItemsSource as ObservableCollection<USBComponent>;
 
-                int sourceIndex = parent.IndexOf(droppedData);
+                int sourceIndex = IndexOfRow(droppedData);
                 parent.RemoveAt(sourceIndex);
                 parent.Insert(target, droppedData);
             }

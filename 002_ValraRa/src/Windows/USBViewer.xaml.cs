@@ -16,9 +16,6 @@ namespace ValraRa.Windows
         public USBViewer()
         {
             InitializeComponent();
-            // Each item is a Guid/JoystickView pair; the rows follow JoystickView.Values, which
-            // the polling thread replaces on each poll.
-            controllers.ItemsSource = USBManager.Instance.Controllers;
         }
     }
 
