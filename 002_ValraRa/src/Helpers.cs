@@ -1,5 +1,6 @@
 using System;
 using System.Buffers.Binary;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -13,6 +14,15 @@ namespace ValraRa
     /// </summary>
     public static class Helpers
     {
+        /// <summary>
+        /// The index of this very row, or -1. Profile rows compare by value, so IndexOf and
+        /// Remove would find the first row equal to it.
+        /// </summary>
+        public static int IndexOfRow<T>(this IEnumerable<T> rows, object row)
+        {
+            return rows.ToList().FindIndex(r => ReferenceEquals(r, row));
+        }
+
         /// <summary>
         /// Keeps v within -limit..limit. A negative limit (Limit -1) means no limit, so v is
         /// returned as it is.

@@ -162,18 +162,15 @@ namespace ValraRa.Controls
             var comp = (Profile_Component)(((Button)sender).DataContext);
             // This only removes the component from the working copy. The change is persisted on
             // Save.
-            Components.RemoveAt(IndexOfRow(comp));
+            Components.RemoveAt(Components.IndexOfRow(comp));
         }
-
-        // Equal rows compare alike, so a clicked or dragged row is found by reference.
-        int IndexOfRow(object row) => Components.ToList().FindIndex(c => ReferenceEquals(c, row));
 
         private void Duplicate_Click(object sender, RoutedEventArgs e)
         {
             var comp = (Profile_Component)(((Button)sender).DataContext);
 
             // The clone goes directly after the original.
-            Components.Insert(IndexOfRow(comp)+1, (Profile_Component)comp.Clone());
+            Components.Insert(Components.IndexOfRow(comp)+1, (Profile_Component)comp.Clone());
         }
 
         private void Drop(object sender, DragEventArgs e)
@@ -186,13 +183,13 @@ namespace ValraRa.Controls
                 // source is removed. For example, with items A,B,C,D, dropping A on C gives index
                 // 2 and the result B,C,A,D (after the target). Dropping D on B gives index 1 and
                 // the result A,D,B,C (before the target).
-                int index = IndexOfRow((sender as FrameworkElement).DataContext);
+                int index = Components.IndexOfRow((sender as FrameworkElement).DataContext);
 
                 //get underlying control Collection
                 var target = itemsControl.ItemsSource as ObservableCollection<Profile_Component>;
 
                 //remove and insert into new place
-                target.RemoveAt(IndexOfRow(source));
+                target.RemoveAt(target.IndexOfRow(source));
                 target.Insert(index, source);
             }
             else

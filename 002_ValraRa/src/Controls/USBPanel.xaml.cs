@@ -11,7 +11,6 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
-using System.Linq;
 using ValraRa.Extra;
 using ValraRa.Windows;
 using ValraRa.Base;
@@ -56,11 +55,8 @@ namespace ValraRa.Controls
         {
             USBComponent comp = (sender as Button).DataContext as USBComponent;
 
-            USBManager.Instance.Components.RemoveAt(IndexOfRow(comp));
+            USBManager.Instance.Components.RemoveAt(USBManager.Instance.Components.IndexOfRow(comp));
         }
-
-        // Equal rows compare alike, so a clicked or dragged row is found by reference.
-        static int IndexOfRow(object row) => USBManager.Instance.Components.ToList().FindIndex(c => ReferenceEquals(c, row));
 
         private void Duplicate_Click(object sender, RoutedEventArgs e)
         {
@@ -68,7 +64,7 @@ namespace ValraRa.Controls
 
             // The clone goes right after the original; if the original is not found, IndexOfRow gives
             // -1 and the clone goes first.
-            int index = IndexOfRow(comp) + 1;
+            int index = USBManager.Instance.Components.IndexOfRow(comp) + 1;
 
             var newComp = (USBComponent)comp.Clone();
 
@@ -85,10 +81,10 @@ namespace ValraRa.Controls
                 // The target index is taken before removal. With [A,B,C,D], dropping A on C
                 // removes A, then inserts at 2: [B,C,A,D], so a downward move lands after the
                 // target.
-                int target = IndexOfRow((sender as FrameworkElement).DataContext);
+                int target = USBManager.Instance.Components.IndexOfRow((sender as FrameworkElement).DataContext);
                 var parent = itemsControl.ItemsSource as ObservableCollection<USBComponent>;
 
-                int sourceIndex = IndexOfRow(droppedData);
+                int sourceIndex = parent.IndexOfRow(droppedData);
                 parent.RemoveAt(sourceIndex);
                 parent.Insert(target, droppedData);
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Linq;
 using System.Windows;
 using ValraRa.Base;
 using ValraRa.Enums;
@@ -45,9 +44,7 @@ namespace ValraRa.Windows
 
         private void Delete_Click(object sender, RoutedEventArgs e)
         {
-            // Equal rows compare alike, so the clicked row is found by reference.
-            object row = ((FrameworkElement)sender).DataContext;
-            Conditions.RemoveAt(Conditions.ToList().FindIndex(c => ReferenceEquals(c, row)));
+            Conditions.RemoveAt(Conditions.IndexOfRow(((FrameworkElement)sender).DataContext));
         }
 
         private void Close_Click(object sender, RoutedEventArgs e)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
-using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using ValraRa.Base;
@@ -47,9 +46,7 @@ namespace ValraRa.Windows
 
         private void Delete_Click(object sender, RoutedEventArgs e)
         {
-            // Equal steps compare alike, so the clicked step is found by reference.
-            object row = ((FrameworkElement)sender).DataContext;
-            Math.RemoveAt(Math.ToList().FindIndex(m => ReferenceEquals(m, row)));
+            Math.RemoveAt(Math.IndexOfRow(((FrameworkElement)sender).DataContext));
         }
 
         private void Close_Click(object sender, RoutedEventArgs e)
