@@ -159,7 +159,7 @@ public class Parameters : INotifyPropertyChanged
       hasVibration = value;
       OnPropertyChanged();
       if (!SetByVM)
-        YawController.Instance.SetHasVibration(hasVibration, 0);
+        YawController.Instance.SetHasVibration(hasVibration, vibrationLimit);
     }
   }
 

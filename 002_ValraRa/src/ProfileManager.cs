@@ -76,6 +76,7 @@ namespace ValraRa
         public bool OverrideMovement = false;
         public Vector3 overridePos = new Vector3();
         int notifyMovementTimer = 0;
+        int notifiedHourTime = 0;
 
         public ProfileManager(YawController controller)
         {
@@ -107,10 +108,12 @@ namespace ValraRa
                     {
                         int inGameTime = (int)MainWindow.Instance.statusBar.InGameTimer;
 
-                        // Fires on every positive multiple of 3600 of the in-game timer. It starts
-                        // a four-tick wobble of about 0.8 s at the 0.2 s interval.
-                        if (inGameTime > 0 && inGameTime % 3600 == 0)
+                        // Fires once on every positive multiple of 3600 of the in-game timer,
+                        // though that whole second spans several ticks. It starts a four-tick
+                        // wobble of about 0.8 s at the 0.2 s interval.
+                        if (inGameTime > 0 && inGameTime % 3600 == 0 && inGameTime != notifiedHourTime)
                         {
+                            notifiedHourTime = inGameTime;
                             Debug.WriteLine("Notify hour");
                             notifyMovementTimer = 4;
                             OverrideMovement = true;
@@ -246,7 +249,8 @@ namespace ValraRa
                 StreamReader sr = new StreamReader(ProfilePath());
                 // Only the first line is read. SaveProfile writes the whole set as one unindented
                 // JSON line, so the file must stay single-line.
-                string jsonProfile = sr.ReadLine();
+                // An empty file reads as empty text, which fails to parse like malformed JSON.
+                string jsonProfile = sr.ReadLine() ?? string.Empty;
                 sr.Close();
                 
                 EnsureProfileTypes(jsonProfile);
@@ -259,7 +263,7 @@ namespace ValraRa
 
                 Debug.WriteLine("Found " + (profile.profiles.Count) + " profile(s)");
             } 
-            catch (JsonSerializationException)
+            catch (JsonException)
             {
                 MainWindow.ShowNotification(NotificationType.ERROR, LanguageDatabase.GetString("errorloadingprofile"));
                 ResetProfileFile();
@@ -296,7 +300,12 @@ namespace ValraRa
                 StreamReader sr = new StreamReader(ProfilePath(name));
                 string jsonProfile = sr.ReadLine();
                 sr.Close();
-                return JsonConvert.DeserializeObject<PluginProfiles>(jsonProfile);
+                // Read like LoadProfile, so USB rows and conditions keep their types.
+                EnsureProfileTypes(jsonProfile);
+                return JsonConvert.DeserializeObject<PluginProfiles>(jsonProfile, new JsonSerializerSettings
+                {
+                    TypeNameHandling = TypeNameHandling.Auto
+                });
 
             }
             catch (Exception)
@@ -332,13 +341,13 @@ namespace ValraRa
                     // A new spike is caught only once the previous one has fully faded (t at 1).
                     // The filter then restarts from the spiked value and moves back toward the
                     // live input.
-                    if (Math.Abs(processedInput - prevInput) > component.Spikeflatter.Limit && spikeT >= 1.0f)
+                    if (Math.Abs(input - prevInput) > component.Spikeflatter.Limit && spikeT >= 1.0f)
                     {
                         spikeData[componentIndex].value = processedInput;
                         spikeData[componentIndex].t = 0.0f;
                     }
 
-                    processedInput = Helpers.Lerp(spikeData[componentIndex].value, input, spikeData[componentIndex].t);
+                    processedInput = Helpers.Lerp(spikeData[componentIndex].value, input + component.Offset, spikeData[componentIndex].t);
                     // t grows by Strength each frame and is capped at 1. A Strength of 0.25 ends
                     // the blend after four frames.
                     spikeData[componentIndex].t += component.Spikeflatter.Strength;

@@ -460,6 +460,8 @@ public class Settings : INotifyPropertyChanged
     protected void OnPropertyChanged([CallerMemberName] string name = null)
     {
       PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+
+      Instance?.Save();
     }
   }
 

@@ -89,6 +89,7 @@ namespace ValraRa
         public YawDevice SelectedDevice { get; private set; } = new YawDevice(Enums.DeviceType.YAW1, "asdasd", "127.0.0.1");
 
         private Stream telemetryStream;
+        private readonly object telemetryLock = new object();
         #endregion
 
         #region Constructors
@@ -204,22 +205,25 @@ namespace ValraRa
             }
             // The first column is seconds, assuming one row per 20 ms cycle: counter 75 gives 1.5.
             byte[] data = Encoding.ASCII.GetBytes($"{telemetryCounter / 50f};" + inputs + $"{gameYaw:0.00};{gamePitch:0.00};{gameRoll:0.00};{td.yaw:0.00};{td.pitch:0.00};{td.roll:0.00}\n");
-            telemetryStream.Write(data,0,data.Length);
+            // The flag is checked again under the lock, so a stream being closed is not written.
+            lock (telemetryLock) if (shouldWriteTelemetry) telemetryStream.Write(data,0,data.Length);
             telemetryCounter++;
         }
 
         public void SetTelemetryStream(Stream stream)
         {
 
-            // A null stream clears the flag before closing, so the send loop stops writing first.
+            // A null stream clears the flag before closing, so the send loop stops writing first;
+            // a row already being written finishes before the close. A new stream is set up,
+            // header first, before the flag lets rows in.
             if (stream == null)
             {
                 shouldWriteTelemetry = false;
-                if (telemetryStream != null) telemetryStream.Close();
+                lock (telemetryLock) if (telemetryStream != null) telemetryStream.Close();
             }
             else
             {
-                shouldWriteTelemetry = true;
+                telemetryCounter = 0;
                 telemetryStream = stream;
                 // Write top header
                 string inputNames = "";
@@ -231,6 +235,7 @@ namespace ValraRa
                 // yaw/pitch/roll.
                 byte[] data = Encoding.ASCII.GetBytes("C;" + inputNames + "GY;GP;GR;SY;SP;SR\n");
                 telemetryStream.Write(data,0,data.Length);
+                shouldWriteTelemetry = true;
             }
 
         }
@@ -337,6 +342,7 @@ namespace ValraRa
             catch (SocketException)
             {
                 Debug.WriteLine("Socket exception when connecting");
+                tcpClient?.Close();
                 CustomProgressBar.HideBar();
             }
         }
@@ -366,6 +372,8 @@ namespace ValraRa
                     // Set cetain settings to false
                     VirtualHereManager.ResetSettings();
                 }
+                // A link that has dropped still has its polling stopped and its client closed.
+                else { requestTimer.Enabled = false; tcpClient?.Close(); }
             }
             catch
             {
@@ -614,9 +622,10 @@ namespace ValraRa
                 
                 if (Dirty_Save)
                 {
+                    // Cleared before the save goes out, so a change made meanwhile asks again.
+                    Dirty_Save = false;
                     Thread.Sleep(10);
                     SendTCPMessage(new byte[] { 0xB0 });
-                    Dirty_Save = false;
                     Debug.WriteLine("Sending save");
                 }
                 
@@ -716,7 +725,7 @@ namespace ValraRa
                             // System state
                             case 0xE5:
                                 // System state
-                                string status = Encoding.ASCII.GetString(tcpBuffer, 2, d - 2).Trim();
+                                string status = Encoding.ASCII.GetString(tcpBuffer, 2, Math.Max(d - 2, 0)).Trim();
                                 var split = status.Split(';');
 
                                 // Occupation
@@ -834,7 +843,7 @@ namespace ValraRa
 
                             case 0x31:
                                 // System info
-                                var systemInfo = Encoding.ASCII.GetString(tcpBuffer, 1, tcpBuffer.Length - 1);
+                                var systemInfo = Encoding.ASCII.GetString(tcpBuffer, 1, d - 1);
                                 var arr = systemInfo.Split(';');
 
                                 if (arr.Length >= 3)
@@ -851,7 +860,7 @@ namespace ValraRa
                             // Get system info
                             case 0xD4:
                                 {
-                                    var str = Encoding.ASCII.GetString(tcpBuffer, 1, tcpBuffer.Length - 1);
+                                    var str = Encoding.ASCII.GetString(tcpBuffer, 1, d - 1);
                                     Debug.WriteLine("Got system info " + str);
                                     // '.' does not match a newline, so the capture ends at the
                                     // line end. Only the exact text "active" turns the virtual USB
@@ -968,7 +977,8 @@ namespace ValraRa
                     Thread.Sleep(timesLeft);
                 }
 
-                mutex.ReleaseMutex();
+                // Only a mutex this thread created is owned by it.
+                if (mutexCreated) mutex.ReleaseMutex();
             }
         }
         #endregion

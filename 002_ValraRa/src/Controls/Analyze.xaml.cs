@@ -30,7 +30,7 @@ namespace ValraRa.Controls
         private Thread? thread;
         private bool running = false;
         private JObject? jsonObj;
-        private string lastSnapshot;
+        private string lastSnapshot = string.Empty;
         private string ip;
 
         public static Analyze Instance { get; private set; }
@@ -106,10 +106,12 @@ namespace ValraRa.Controls
                     OnPropertyChanged(nameof(ThreeDOF));
                 };
                 dispatcherTimer.Start();
+                Closed += (a, b) => dispatcherTimer.Stop();
             }
             catch (Exception ex)
             {
                 Debug.WriteLine(ex.ToString());
+                MainWindow.ShowNotification(NotificationType.ERROR, ex.Message);
                 Close();
             }
         }
@@ -137,13 +139,16 @@ namespace ValraRa.Controls
         private void Read()
         {
             IPEndPoint remoteIpEndPoint = null;
+            // Window_Closing clears the field, so the loop keeps its own reference; a closed
+            // socket then ends it through ObjectDisposedException.
+            UdpClient client = udpClient;
             try
             {
                 while (running)
                 {
                     try
                     {
-                        byte[] receivedBytes = udpClient.Receive(ref remoteIpEndPoint);
+                        byte[] receivedBytes = client.Receive(ref remoteIpEndPoint);
                         // Only the text after the first ';' is parsed as JSON; messages without a
                         // ';' are ignored.
                         string[] parts = SharpDX.Text.Encoding.ASCII.GetString(receivedBytes).Split(";");
@@ -151,6 +156,8 @@ namespace ValraRa.Controls
                             ParseMessage(parts[1]);
                     }
                     catch (SocketException) { }
+                    // A message that is not valid JSON is skipped.
+                    catch (JsonException) { }
                 }
             }
             catch (ObjectDisposedException) { }
@@ -160,7 +167,9 @@ namespace ValraRa.Controls
         {
             // Cleared before the socket is closed so the loop does not keep receiving.
             running = false;
-            udpClient.Close();
+            // The socket is missing when it could not be bound.
+            udpClient?.Close();
+            tcpClient?.Close();
             udpClient = null;
             Instance = null;
         }

@@ -271,6 +271,8 @@ namespace ValraRa.Controls
                 Task.Run(async () =>
                 {
                     var profile = await GetOnlineProfile();
+                    // The server may have no profile for this game.
+                    if (profile.Item2 == null) { MainWindow.ShowNotification(YawGEAPI.NotificationType.ERROR, LanguageDatabase.GetString("errorloadingprofile")); return; }
                     ProfileManager.Instance.SetProfile(profile.Item2.components);
                     Refresh();
                     ProfileManager.Instance.SaveProfile();

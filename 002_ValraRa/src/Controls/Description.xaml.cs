@@ -43,7 +43,7 @@ namespace ValraRa.Controls
             GameName = name.ToUpper();
             // The description is inserted unescaped, so its HTML renders inside the white font
             // wrapper in the HtmlPanel.
-            DescriptionHtml = String.Format("<font color=white>{0}</a>", description);
+            DescriptionHtml = String.Format("<font color=white>{0}</font>", description);
             Image = img;
             OnPropertyChanged("GameName");
             OnPropertyChanged("DescriptionHtml");
@@ -55,9 +55,16 @@ namespace ValraRa.Controls
             Debug.WriteLine("Trying to patch " + MainWindow.Instance.SelectedName);
             CustomProgressBar.ShowBar("Patching..");
             // PatchGame runs on a thread-pool thread, so the progress bar stays responsive. The
-            // notification and HideBar wait until it returns.
-            await Task.Run(() => MainWindow.Instance.SelectedGame.PatchGame());
-            MainWindow.ShowNotification(NotificationType.Info, "OK");
+            // notification and HideBar wait until it returns; a failed patch is reported.
+            try
+            {
+                await Task.Run(() => MainWindow.Instance.SelectedGame.PatchGame());
+                MainWindow.ShowNotification(NotificationType.Info, "OK");
+            }
+            catch (Exception ex)
+            {
+                MainWindow.ShowNotification(NotificationType.ERROR, ex.Message);
+            }
             CustomProgressBar.HideBar();
         }
     }

@@ -151,7 +151,8 @@ namespace ValraRa.Controls
                     udpClient.Send(pingBytes, pingBytes.Length, broadcast);
                 }
                 catch(SocketException e){ Debug.WriteLine("Device broadcast: "+e); }
-                CheckButtons();
+                // The dictionary is changed on the UI thread, so it is also walked there.
+                Application.Current.Dispatcher.Invoke(CheckButtons);
                 Thread.Sleep(500);
                 
             }

@@ -51,7 +51,7 @@ namespace ValraRa.Controls {
             this.InitializeComponent();
             this.DataContext = Settings.Instance;
             try {
-                this.browser.Text = string.Format("<font color=white>{0}</a>", new WebClient().DownloadString(trackerHTML));
+                this.browser.Text = string.Format("<font color=white>{0}</font>", new WebClient().DownloadString(trackerHTML));
             } catch { }
             this.CheckInstalls();
         }
@@ -109,7 +109,8 @@ namespace ValraRa.Controls {
                         foreach (Match m in matches) {
                             versions.Add(new Version(m.Groups[2].Value.Replace('_', '.')));
                         }
-                        var driverLink = MC_LINK + string.Format("/OpenVR-MotionCompensation_{0}.exe", versions.Last().ToString().Replace(".", "_"));
+                        // The highest version listed; MC_LINK already ends with '/'.
+                        var driverLink = MC_LINK + string.Format("OpenVR-MotionCompensation_{0}.exe", versions.Max().ToString().Replace(".", "_"));
 
                         Debug.WriteLine("Latest version link of MC: " + driverLink);
 
@@ -132,16 +133,23 @@ namespace ValraRa.Controls {
                         } catch (Win32Exception) {
                             // Don't do anything lol
                         }
+                        // The installer has exited; it and the empty .tmp file that named it go.
+                        File.Delete(tempPath);
+                        File.Delete(Path.ChangeExtension(tempPath, ".tmp"));
                         tempPath = Path.GetTempFileName();
                         wc.DownloadFile(YAW_OPENVRDRIVER_URL, tempPath);
                         // location
                         Helpers.ExtractToDirectory(tempPath, steamPath, true);
+                        File.Delete(tempPath);
                     } catch (UnauthorizedAccessException) {
                         this.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() => {
                             Controls.Dialog.Show("No permission to install drivers. Restart with admin privileges?", DIALOG_TYPE.YES_NO, _yes: (a) => {
                                 Program.RestartApp(true);
                             });
                         }));
+                    } catch (Exception ex) {
+                        // A failed download, or a listing without driver links, ends the install.
+                        MainWindow.ShowNotification(NotificationType.ERROR, ex.Message);
                     }
                 } finally {
                     CustomProgressBar.HideBar();

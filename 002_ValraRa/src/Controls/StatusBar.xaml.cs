@@ -166,6 +166,7 @@ namespace ValraRa.Controls
         public void ResetTimer()
         {
             InGameTimer = 0;
+            OnPropertyChanged("InGameTimer");
         }
     }
 }

@@ -114,11 +114,11 @@ namespace ValraRa.Extra
         }
 
         /// <summary>
-        /// Returns the magnitude of x with the sign of y.
+        /// Returns the magnitude of x with the sign of y; a y of 0 counts as positive.
         /// </summary>
         private double Copysign(double x, double y)
         {
-            var signY = y / Math.Abs(y);
+            var signY = y < 0 ? -1 : 1;
 
             var absX = Math.Abs(x);
 

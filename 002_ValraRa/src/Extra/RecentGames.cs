@@ -68,11 +68,13 @@ namespace ValraRa.Extra
                 Games.Add(name, DateTime.Now);
 
             //save it to file
-            StreamWriter sw = new StreamWriter(Program.APPDATA_PATH + "/RecentGames");
-            // The whole dictionary is rewritten to the file as one JSON line on every call. Load
-            // reads only the first line, so the file must stay single-line.
-            sw.WriteLine(JsonConvert.SerializeObject(Games));
-            sw.Close();
+            using (StreamWriter sw = new StreamWriter(Program.APPDATA_PATH + "/RecentGames"))
+            {
+                // The whole dictionary is rewritten to the file as one JSON line on every call.
+                // Load reads only the first line, so the file must stay single-line.
+                sw.WriteLine(JsonConvert.SerializeObject(Games));
+                sw.Close();
+            }
         }
 
         /// <summary>

@@ -105,10 +105,11 @@ namespace ValraRa.Model
                     }
                     break;
                 case SYSTEM_FEATURE_TYPE.MUTE:
+                    // The new state is read before the app command toggles it.
+                    var mute = !AudioManager.GetMasterVolumeMute();
                     SendMessageW(handle, WM_APPCOMMAND, handle,
                         (IntPtr)APPCOMMAND_VOLUME_MUTE);
 
-                    var mute = !AudioManager.GetMasterVolumeMute();
                     do
                     {
                         AudioManager.SetMasterVolumeMute(mute);
