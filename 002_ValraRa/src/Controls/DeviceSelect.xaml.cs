@@ -160,7 +160,7 @@ namespace ValraRa.Controls
         }
         /// <summary>
         /// Drops a device that has not replied for over 2000 ms, about four ping periods. Only the
-        /// first stale device is removed per call.
+        /// first stale device is removed per call. It runs on the UI thread, which owns the list.
         /// </summary>
         private void CheckButtons()
         {
@@ -175,11 +175,8 @@ namespace ValraRa.Controls
             }
             if (toDelete != null)
             {
-                Application.Current.Dispatcher.Invoke(() =>
-                {
-                    FoundDevices.Remove(toDelete);
-                    OnPropertyChanged("ShowNotFound");
-                });
+                FoundDevices.Remove(toDelete);
+                OnPropertyChanged("ShowNotFound");
             }
         }
 
