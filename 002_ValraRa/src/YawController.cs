@@ -64,7 +64,7 @@ namespace ValraRa
         private Thread mmfWriteThread;
         private MemoryMappedFile mmf;
         private byte[] tcpBuffer = new byte[1024];
-        private byte[] bytes;
+        private byte[] ledFrame;
         private bool mmfWriting = false;
 
         public bool shouldWriteTelemetry = false;
@@ -316,10 +316,10 @@ namespace ValraRa
                 switch (SelectedDevice.Type)
                 {
                     case Enums.DeviceType.YAW1:
-                        bytes = new byte[390];
+                        ledFrame = new byte[390];
                         break;
                     case Enums.DeviceType.YAW2:
-                        bytes = new byte[603];
+                        ledFrame = new byte[603];
                         break;
                 }
                 Debug.WriteLine("Starting sending thread");
@@ -392,13 +392,13 @@ namespace ValraRa
         /// </summary>
         public void SendLED(byte[] data)
         {
-            var initList = new List<byte>();
-            initList.Add(0xD2);
-            initList.AddRange(data);
-            tcpClient.Client.Send(initList.ToArray());
+            var message = new List<byte>();
+            message.Add(0xD2);
+            message.AddRange(data);
+            tcpClient.Client.Send(message.ToArray());
 
         }
-        // REturn true if sent
+        // Returns true if sent
         private bool SendTCPMessage(byte[] bytes)
         {
             try
@@ -504,15 +504,15 @@ namespace ValraRa
         /// </summary>
         public void SendAllColor(YawColor color)
         {
-            bytes[0] = 0xB2;
-            Helpers.FromShort(ledCounter, out bytes[1], out bytes[2]);
-            for (int i = 3; i < bytes.Length; i += 3)
+            ledFrame[0] = 0xB2;
+            Helpers.FromShort(ledCounter, out ledFrame[1], out ledFrame[2]);
+            for (int i = 3; i < ledFrame.Length; i += 3)
             {
-                bytes[i] = color.G;
-                bytes[i + 1] = color.R;
-                bytes[i + 2] = color.B;
+                ledFrame[i] = color.G;
+                ledFrame[i + 1] = color.R;
+                ledFrame[i + 2] = color.B;
             }
-            udpClient.Send(bytes, bytes.Length, endPoint);
+            udpClient.Send(ledFrame, ledFrame.Length, endPoint);
         }
 
         public void SendColors(YawColor[] color)
@@ -526,13 +526,13 @@ namespace ValraRa
         /// </summary>
         public void SendColors(YawColor[][] color)
         {
-            bytes[0] = 0xB2;
+            ledFrame[0] = 0xB2;
             try
             {
                 switch (SelectedDevice.Type)
                 {
                     case Enums.DeviceType.YAW1:
-                        Helpers.FromShort(ledCounter, out bytes[1], out bytes[2]);
+                        Helpers.FromShort(ledCounter, out ledFrame[1], out ledFrame[2]);
                         int index = 3;
                         for (int strip = 0; strip < color.Length; strip++)
                         {
@@ -540,14 +540,14 @@ namespace ValraRa
                             {
                                 if (color[strip][led] != null)
                                 {
-                                    bytes[index] = color[strip][led].G;
-                                    bytes[index + 1] = color[strip][led].R;
-                                    bytes[index + 2] = color[strip][led].B;
+                                    ledFrame[index] = color[strip][led].G;
+                                    ledFrame[index + 1] = color[strip][led].R;
+                                    ledFrame[index + 2] = color[strip][led].B;
                                 }
                                 index += 3;
                             }
                         }
-                        udpClient.Send(bytes, bytes.Length, endPoint);
+                        udpClient.Send(ledFrame, ledFrame.Length, endPoint);
                         // The frame counter is a ushort and wraps from 65535 to 0.
                         ledCounter++;
                         break;
@@ -555,20 +555,20 @@ namespace ValraRa
                     // YAW2 uses only the second strip with fixed header bytes 1 and 1, so the
                     // array must hold at least two strips.
                     case Enums.DeviceType.YAW2:
-                        bytes[1] = 1;
-                        bytes[2] = 1;
+                        ledFrame[1] = 1;
+                        ledFrame[2] = 1;
                         int offset = 3;
                         for (int led = 0; led < color[1].Length; led++)
                         {
                             if (color[1][led] != null)
                             {
-                                bytes[offset] = color[1][led].G;
-                                bytes[offset + 1] = color[1][led].R;
-                                bytes[offset + 2] = color[1][led].B;
+                                ledFrame[offset] = color[1][led].G;
+                                ledFrame[offset + 1] = color[1][led].R;
+                                ledFrame[offset + 2] = color[1][led].B;
                             }
                             offset += 3;
                         }
-                        udpClient.Send(bytes, bytes.Length, endPoint);
+                        udpClient.Send(ledFrame, ledFrame.Length, endPoint);
                         break;
                 }
             }
@@ -583,18 +583,18 @@ namespace ValraRa
         /// </summary>
         public void SendColors(byte uid, byte sid, YawColor[] colors)
         {
-            bytes[0] = 0xB2;
-            bytes[1] = uid;
-            bytes[2] = sid;
+            ledFrame[0] = 0xB2;
+            ledFrame[1] = uid;
+            ledFrame[2] = sid;
             int index = 3;
             for (int i = 0; i < colors.Length; i++)
             {
-                bytes[index] = colors[i].G;
-                bytes[index + 1] = colors[i].R;
-                bytes[index + 2] = colors[i].B;
+                ledFrame[index] = colors[i].G;
+                ledFrame[index + 1] = colors[i].R;
+                ledFrame[index + 2] = colors[i].B;
                 index += 3;
             }
-            udpClient.Send(bytes, bytes.Length, endPoint);
+            udpClient.Send(ledFrame, ledFrame.Length, endPoint);
         }
 
         public void SendVibrationData(byte amp, byte hz)
@@ -642,7 +642,7 @@ namespace ValraRa
             try
             {
                 if(tcpClient.Client != null)
-                    tcpClient.Client.BeginReceive(tcpBuffer, 0, 1024, SocketFlags.None, TCPMessageReceived,null);
+                    tcpClient.Client.BeginReceive(tcpBuffer, 0, tcpBuffer.Length, SocketFlags.None, TCPMessageReceived,null);
             }
             catch
             {
@@ -660,8 +660,8 @@ namespace ValraRa
             {
                 if (tcpClient.Client != null)
                 {
-                    int d = tcpClient.Client.EndReceive(ar);
-                    if (d > 0)
+                    int length = tcpClient.Client.EndReceive(ar);
+                    if (length > 0)
                     {
                         switch (tcpBuffer[0])
                         {
@@ -675,9 +675,9 @@ namespace ValraRa
                                 // Offsets are power 4, back pitch 9, front pitch 13, roll 17, yaw
                                 // limit 19, has-yaw-limit 24, yaw return 26 (YAW2 only), vibration
                                 // limit 32 and has-vibration 31.
-                                if (d > 65 && d < 75)
+                                if (length > 65 && length < 75)
                                 {
-                                    Debug.WriteLine("GETALL_PARAMS response " + d);
+                                    Debug.WriteLine("GETALL_PARAMS response " + length);
                                     // All the params are coming
                                     SelectedDevice.DeviceParams.Power = tcpBuffer[4];
                                     SelectedDevice.DeviceParams.PitchLimitF = tcpBuffer[13];
@@ -725,7 +725,7 @@ namespace ValraRa
                             // System state
                             case 0xE5:
                                 // System state
-                                string status = Encoding.ASCII.GetString(tcpBuffer, 2, Math.Max(d - 2, 0)).Trim();
+                                string status = Encoding.ASCII.GetString(tcpBuffer, 2, Math.Max(length - 2, 0)).Trim();
                                 var split = status.Split(';');
 
                                 // Occupation
@@ -777,7 +777,7 @@ namespace ValraRa
                             // Set yaw limit
                             case 0x70:
                                 // 1 type byte plus a 4-byte value. Any other length is ignored.
-                                if (d == 5)
+                                if (length == 5)
                                 {
                                     int value = Helpers.ByteArrayToInt(tcpBuffer, 1);
                                     SelectedDevice.DeviceParams.SetByVM = true;
@@ -787,7 +787,7 @@ namespace ValraRa
                                 break;
                             // Set yaw return limit
                             case 0x64:
-                                if( d == 5)
+                                if( length == 5)
                                 {
                                     float value = Helpers.ByteArrayToFloat(tcpBuffer, 1);
                                     SelectedDevice.DeviceParams.SetByVM = true;
@@ -795,26 +795,26 @@ namespace ValraRa
                                     SelectedDevice.DeviceParams.SetByVM = false;
                                 }
                                 break;
-                            // Set downt0 and uppert0
+                            // Set tilt limits
                             case 0x40:
-                                if (d == 13)
+                                if (length == 13)
                                 {
                                     SelectedDevice.DeviceParams.SetByVM = true;
                                     // The packet carries the back limit at 1, the front limit at 5
                                     // and roll at 9. The casts to byte keep only the low 8 bits,
                                     // so 300 becomes 44.
-                                    int uppert0 = Helpers.ByteArrayToInt(tcpBuffer, 5);
-                                    int downt0 = Helpers.ByteArrayToInt(tcpBuffer, 1);
-                                    int rt0 = Helpers.ByteArrayToInt(tcpBuffer, 9);
-                                    SelectedDevice.DeviceParams.PitchLimitF = (byte)uppert0;
-                                    SelectedDevice.DeviceParams.PitchLimitB = (byte)downt0;
-                                    SelectedDevice.DeviceParams.RollLimit = (byte)rt0;
+                                    int frontLimit = Helpers.ByteArrayToInt(tcpBuffer, 5);
+                                    int backLimit = Helpers.ByteArrayToInt(tcpBuffer, 1);
+                                    int rollLimit = Helpers.ByteArrayToInt(tcpBuffer, 9);
+                                    SelectedDevice.DeviceParams.PitchLimitF = (byte)frontLimit;
+                                    SelectedDevice.DeviceParams.PitchLimitB = (byte)backLimit;
+                                    SelectedDevice.DeviceParams.RollLimit = (byte)rollLimit;
                                     SelectedDevice.DeviceParams.SetByVM = false;
                                 }
                                 break;
                             // Set hasYawLimit
                             case 0x62:
-                                if(d == 2)
+                                if(length == 2)
                                 {
                                     bool value = Helpers.ByteArrayToBool(tcpBuffer, 1);
                                     SelectedDevice.DeviceParams.SetByVM = true;
@@ -824,7 +824,7 @@ namespace ValraRa
                                 break;
                             // Set hasVibration
                             case 0x61:
-                                if(!(d < 2))
+                                if(!(length < 2))
                                 {
                                     SelectedDevice.DeviceParams.SetByVM = true;
                                     bool value = Helpers.ByteArrayToBool(tcpBuffer, 1);
@@ -843,13 +843,13 @@ namespace ValraRa
 
                             case 0x31:
                                 // System info
-                                var systemInfo = Encoding.ASCII.GetString(tcpBuffer, 1, d - 1);
-                                var arr = systemInfo.Split(';');
+                                var systemInfo = Encoding.ASCII.GetString(tcpBuffer, 1, length - 1);
+                                var fields = systemInfo.Split(';');
 
-                                if (arr.Length >= 3)
+                                if (fields.Length >= 3)
                                 {
                                     ValraRa.Enums.DeviceEdition edition;
-                                    if (!Enum.TryParse(arr[2].TrimEnd('\0'), out edition))
+                                    if (!Enum.TryParse(fields[2].TrimEnd('\0'), out edition))
                                     {
                                         edition = ValraRa.Enums.DeviceEdition.STANDARD;
                                     }
@@ -860,7 +860,7 @@ namespace ValraRa
                             // Get system info
                             case 0xD4:
                                 {
-                                    var str = Encoding.ASCII.GetString(tcpBuffer, 1, d - 1);
+                                    var str = Encoding.ASCII.GetString(tcpBuffer, 1, length - 1);
                                     Debug.WriteLine("Got system info " + str);
                                     // '.' does not match a newline, so the capture ends at the
                                     // line end. Only the exact text "active" turns the virtual USB
@@ -916,8 +916,7 @@ namespace ValraRa
             if (mmf == null) mmf = MemoryMappedFile.CreateOrOpen("YawVRGEFile", 1024, MemoryMappedFileAccess.ReadWrite);
             using (var accessor = mmf.CreateViewAccessor())
             {
-                MMFFormat data;
-                data = new MMFFormat();
+                MMFFormat data = new MMFFormat();
                 data.controlFlag = true;
                 Settings settings = Settings.Instance;
                 bool mutexCreated = false;
@@ -961,20 +960,19 @@ namespace ValraRa
                             data.tracker.yaw = 0;
                         }
                         // Set new menu coordinates
-                        var settingsInstance = Settings.Instance;
-                        data.sixDof = settingsInstance.MotionComp.MMFDof == Enums.MMFDOF.DOF6 ? true : false;
-                        data.rotationHeight = settingsInstance.MotionComp.RotCenter.Height;
-                        data.rotationForwardHead = settingsInstance.MotionComp.RotCenter.HeadDistance;
-                        data.autoX = settingsInstance.MotionComp.AutoRotCenter.X;
-                        data.autoY = settingsInstance.MotionComp.AutoRotCenter.Y;
+                        data.sixDof = Settings.Instance.MotionComp.MMFDof == Enums.MMFDOF.DOF6;
+                        data.rotationHeight = Settings.Instance.MotionComp.RotCenter.Height;
+                        data.rotationForwardHead = Settings.Instance.MotionComp.RotCenter.HeadDistance;
+                        data.autoX = Settings.Instance.MotionComp.AutoRotCenter.X;
+                        data.autoY = Settings.Instance.MotionComp.AutoRotCenter.Y;
                         data.controlFlag = true;
                         accessor.Write(0, ref data);
                     }
                     // The sleep is 1000 / MMFFrequency in integer milliseconds, so 50 Hz gives 20
                     // ms and 30 Hz gives 33 ms. MMFFrequency must be between 1 and 1000: 0 throws,
                     // and above 1000 the sleep becomes 0.
-                    int timesLeft = Settings.Instance == null ? 10 : (1000 / Settings.Instance.MotionComp.MMFFrequency);
-                    Thread.Sleep(timesLeft);
+                    int sleepTime = Settings.Instance == null ? 10 : (1000 / Settings.Instance.MotionComp.MMFFrequency);
+                    Thread.Sleep(sleepTime);
                 }
 
                 // Only a mutex this thread created is owned by it.
