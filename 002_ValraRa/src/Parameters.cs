@@ -19,7 +19,7 @@ public class Parameters : INotifyPropertyChanged
 
   private byte vibrationLimit;
 
-  private byte[] ledBytes;
+  private byte[] ledConfig;
 
   private uint yawLimit;
 
@@ -89,10 +89,10 @@ public class Parameters : INotifyPropertyChanged
 
   public byte[] LedConfig
   {
-    get => ledBytes;
+    get => ledConfig;
     set
     {
-      ledBytes = value;
+      ledConfig = value;
       OnPropertyChanged();
     }
   }
@@ -101,17 +101,17 @@ public class Parameters : INotifyPropertyChanged
   {
     get
     {
-      if (ledBytes != null)
-        return ledBytes[34] == 1;
+      if (ledConfig != null)
+        return ledConfig[34] == 1;
 
       return false;
     }
 
     set
     {
-      ledBytes[34] = (byte)(value ? 1 : 0);
+      ledConfig[34] = (byte)(value ? 1 : 0);
       OnPropertyChanged();
-      YawController.Instance.SendLED(ledBytes);
+      YawController.Instance.SendLED(ledConfig);
     }
   }
 

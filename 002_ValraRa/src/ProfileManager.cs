@@ -88,15 +88,15 @@ namespace ValraRa
 
             // One slot per OutputType name. The code indexes slots 0 to 5 directly (yaw, pitch,
             // roll, the two buzzer bytes, plug), so the enum needs at least six entries.
-            int oulength = Enum.GetNames(typeof(Enums.OutputType)).Length;
-            Debug.WriteLine("output array size: " + oulength);
-            outputArray = new float[oulength];
+            int outputLength = Enum.GetNames(typeof(Enums.OutputType)).Length;
+            Debug.WriteLine("output array size: " + outputLength);
+            outputArray = new float[outputLength];
             // Set after the output array, which the memory-file thread reads.
             Instance = this;
 
-            DispatcherTimer aTimer = new DispatcherTimer();
-            aTimer.Interval = TimeSpan.FromSeconds(0.2);
-            aTimer.Tick += new EventHandler((object o, EventArgs e) =>
+            DispatcherTimer timer = new DispatcherTimer();
+            timer.Interval = TimeSpan.FromSeconds(0.2);
+            timer.Tick += new EventHandler((object o, EventArgs e) =>
             {
                 try
                 {
@@ -141,7 +141,7 @@ namespace ValraRa
                 {
                 }
             });
-            aTimer.Start();
+            timer.Start();
         }
 
         public void PluginSelected(Game plugin, string gameName)
@@ -572,14 +572,14 @@ namespace ValraRa
             {
                 Type conditionType = c.GetType();
 
-                float condioningInput = 0;
+                float conditionInput = 0;
                 // Matched by exact type. The base type reads game inputs; the USB subtype reads a
                 // controller axis.
-                if (conditionType == typeof(ProfileCondition)) condioningInput = inputArray[c.OtherIndex];
+                if (conditionType == typeof(ProfileCondition)) conditionInput = inputArray[c.OtherIndex];
                 else if (conditionType == typeof(USBComponentCondition))
                 {
                     USBComponentCondition uc = (USBComponentCondition)c;
-                    condioningInput = USBManager.Instance.GetInputValue(uc.UsbGuid, uc.OtherIndex);
+                    conditionInput = USBManager.Instance.GetInputValue(uc.UsbGuid, uc.OtherIndex);
                 }
 
 
@@ -587,17 +587,17 @@ namespace ValraRa
                 {
                     case ConditionOperator.EQUAL:
                         {
-                            if (condioningInput != c.Value) return false;
+                            if (conditionInput != c.Value) return false;
                             break;
                         }
                     case ConditionOperator.GREATER_THAN:
                         {
-                            if (!(condioningInput > c.Value)) return false;
+                            if (!(conditionInput > c.Value)) return false;
                             break;
                         }
                     case ConditionOperator.LESS_THAN:
                         {
-                            if (!(condioningInput < c.Value)) return false;
+                            if (!(conditionInput < c.Value)) return false;
                             break;
                         }
                 }
@@ -722,14 +722,14 @@ namespace ValraRa
             }
         }
 
-        public void SetLEDEffect(LedEffect profile)
+        public void SetLEDEffect(LedEffect effect)
         {
-            this.profile.SetSelectedEffect(profile);
+            profile.SetSelectedEffect(effect);
         }
 
-        public void SetProfile(List<Profile_Component> profile)
+        public void SetProfile(List<Profile_Component> components)
         {
-            this.profile.SetSelectedProfile(profile);
+            profile.SetSelectedProfile(components);
         }
 
         public void AddNewProfile(Profile p = null)
@@ -751,9 +751,9 @@ namespace ValraRa
         }
 
 
-        internal void ImportProfile(string v)
+        internal void ImportProfile(string json)
         {
-            var p = CreateProfileFromJSON(v);
+            var p = CreateProfileFromJSON(json);
             Debug.WriteLine("IMPORTING PROFILE FOR: " + p.GameName);
             MainWindow.Instance.SelectGame(p.GameName);
             profile.Add(p);
@@ -788,8 +788,7 @@ namespace ValraRa
             try
             {
 
-                Profile ret = JsonConvert.DeserializeObject<Profile>(json);
-                return ret;
+                return JsonConvert.DeserializeObject<Profile>(json);
             }
             catch (Exception err)
             {
@@ -842,9 +841,9 @@ namespace ValraRa
             }
 
 
-            internal int Add(string name, List<Profile_Component> profile, LedEffect ledEffect)
+            internal int Add(string name, List<Profile_Component> components, LedEffect ledEffect)
             {
-                return Add(new Profile(name, profile, ledEffect));
+                return Add(new Profile(name, components, ledEffect));
             }
 
             /// <summary>
@@ -863,10 +862,10 @@ namespace ValraRa
                 profiles[selectedIndex].effects = effect;
             }
 
-            internal void SetSelectedProfile(List<Profile_Component> profile)
+            internal void SetSelectedProfile(List<Profile_Component> components)
             {
                 Debug.WriteLine("Overwriting profile " + selectedIndex);
-                profiles[selectedIndex].components = profile;
+                profiles[selectedIndex].components = components;
             }
 
             public void SetProfileName(string name)

@@ -27,7 +27,7 @@ public class Settings : INotifyPropertyChanged
 
   private byte antijumpValue = 50;
 
-  private byte gadgetPoz = 1;
+  private byte gadgetPosition = 1;
 
   private int gadgetOpacity = 50;
 
@@ -124,10 +124,10 @@ public class Settings : INotifyPropertyChanged
   [JsonProperty(DefaultValueHandling = DefaultValueHandling.Populate)]
   public byte GadgetPosition
   {
-    get => gadgetPoz;
+    get => gadgetPosition;
     set
     {
-      gadgetPoz = value;
+      gadgetPosition = value;
       OnPropertyChanged();
     }
   }
@@ -363,9 +363,9 @@ public class Settings : INotifyPropertyChanged
     if (_loaded)
     {
       Debug.WriteLine("Settings - Save");
-      var JSONstr = GetJSON();
+      var json = GetJSON();
       var file = new StreamWriter($"{Program.APPDATA_PATH}/settings.dat");
-      file.WriteLine(JSONstr);
+      file.WriteLine(json);
       file.Close();
     }
   }
@@ -375,10 +375,10 @@ public class Settings : INotifyPropertyChanged
     try
     {
       var file = new StreamReader($"{Program.APPDATA_PATH}/settings.dat");
-      string JSONstr = file.ReadLine();
+      string json = file.ReadLine();
       file.Close();
 
-      return JsonConvert.DeserializeObject<Settings>(JSONstr, new JsonSerializerSettings
+      return JsonConvert.DeserializeObject<Settings>(json, new JsonSerializerSettings
       {
         TypeNameHandling = TypeNameHandling.Auto
       });
@@ -641,11 +641,11 @@ public class Settings : INotifyPropertyChanged
     private float y;
     private float z;
 
-    public AutoRotationCenter(float h, float k, float l)
+    public AutoRotationCenter(float x, float y, float z)
     {
-      X = h;
-      Y = k;
-      Z = l;
+      X = x;
+      Y = y;
+      Z = z;
     }
 
     public float X
