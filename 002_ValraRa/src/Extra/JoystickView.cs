@@ -13,7 +13,7 @@ namespace ValraRa.Extra
     /// </summary>
     public class JoystickView : Joystick, INotifyPropertyChanged
     {
-        public new event PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// Notifies the WPF engine that property has been changed.

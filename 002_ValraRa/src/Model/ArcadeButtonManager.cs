@@ -46,7 +46,7 @@ namespace ValraRa.Model
                         {
                             if(map.Feature.GetType() == typeof(PluginFeature))
                             {
-                                ((PluginFeature)map.Feature).Invoke();
+                                map.Feature.Invoke();
                             }
                         }
                     }

@@ -28,7 +28,7 @@ namespace ValraRa.Model
         [DllImport("user32.dll")]
         public static extern bool LockWorkStation();
 
-        public new event PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangedEventHandler PropertyChanged;
         protected void OnPropertyChanged([CallerMemberName] string name = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
@@ -55,10 +55,10 @@ namespace ValraRa.Model
         /// </summary>
         public void Invoke()
         {
-            // Runs ct synchronously on the main window's dispatcher thread, so the caller blocks
+            // Runs it synchronously on the main window's dispatcher thread, so the caller blocks
             // until the action finishes. SendKeys, the window handle and the MainWindow calls are
             // all reached on that thread.
-            MainWindow.Instance.Dispatcher.Invoke(ct);
+            MainWindow.Instance.Dispatcher.Invoke(Run);
         }
 
         #endregion
@@ -66,7 +66,7 @@ namespace ValraRa.Model
         { 
         }
 
-        private void ct()
+        private void Run()
         {
             // Fetched for every type, but only MUTE uses the handle.
             var handle = new WindowInteropHelper(MainWindow.Instance).Handle;
@@ -92,9 +92,8 @@ namespace ValraRa.Model
                         // and without any '|' the whole Param is started. Any start failure,
                         // including an empty Param, is only logged.
                         string[] data = param.Split('|');
-                        bool flag = data.Length > 1;
 
-                        if (flag)
+                        if (data.Length > 1)
                             Process.Start(data[0], data[1]);
                         else
                             Process.Start(data[0]);
