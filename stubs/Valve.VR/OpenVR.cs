@@ -35,11 +35,6 @@ namespace Valve.VR
         HMD = 1
     }
 
-    public enum ETrackedControllerRole
-    {
-        Invalid = 0
-    }
-
     /// <summary>
     /// 3x4 row-major matrix: rotation in m0-m2, m4-m6, m8-m10 and translation in m3, m7, m11.
     /// </summary>
@@ -64,7 +59,6 @@ namespace Valve.VR
     public struct TrackedDevicePose_t
     {
         public HmdMatrix34_t mDeviceToAbsoluteTracking;
-        public ETrackingResult eTrackingResult;
     }
 
     public struct VRControllerState_t
@@ -88,11 +82,6 @@ namespace Valve.VR
         public ETrackedDeviceClass GetTrackedDeviceClass(uint unDeviceIndex)
         {
             return ETrackedDeviceClass.Invalid;
-        }
-
-        public ETrackedControllerRole GetControllerRoleForTrackedDeviceIndex(uint unDeviceIndex)
-        {
-            return ETrackedControllerRole.Invalid;
         }
     }
 

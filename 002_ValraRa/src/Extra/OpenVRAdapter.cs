@@ -39,7 +39,7 @@ namespace ValraRa.Extra
         private Vector3 _rotation = new Vector3();
 
 
-        private TrackedDevicePose_t[] m_rTrackedDevicePose;
+        private TrackedDevicePose_t[] trackedDevicePoses;
         private TrackedDevicePose_t TrackedDevicePose;
         private VRControllerState_t controllerState;
 
@@ -118,13 +118,7 @@ namespace ValraRa.Extra
         /// </summary>
         private double Copysign(double x, double y)
         {
-            var signY = y < 0 ? -1 : 1;
-
-            var absX = Math.Abs(x);
-
-            var output = absX * signY;
-
-            return output;
+            return Math.Abs(x) * (y < 0 ? -1 : 1);
         }
 
         /// <summary>
@@ -184,24 +178,24 @@ namespace ValraRa.Extra
 
         public bool Init()
         {
-            EVRInitError peError = EVRInitError.None;
+            EVRInitError initError = EVRInitError.None;
 
             // A background application does not launch the VR runtime, so this fails and Init
             // returns false when the runtime is not already running.
-            system = OpenVR.Init(ref peError, EVRApplicationType.VRApplication_Background);
+            system = OpenVR.Init(ref initError, EVRApplicationType.VRApplication_Background);
 
-            if (peError != EVRInitError.None)
+            if (initError != EVRInitError.None)
                 return false;
 
-            var pError = EVRInitError.None;
+            var interfaceError = EVRInitError.None;
 
-            OpenVR.GetGenericInterface(OpenVR.IVRSystem_Version, ref pError);
+            OpenVR.GetGenericInterface(OpenVR.IVRSystem_Version, ref interfaceError);
             // A missing IVRSystem interface throws, unlike the false return above.
-            if (pError != EVRInitError.None) throw new Exception();
+            if (interfaceError != EVRInitError.None) throw new Exception();
 
             // Sized to the maximum device count, because the pose call fills the array by device
             // index.
-            m_rTrackedDevicePose = new TrackedDevicePose_t[OpenVR.k_unMaxTrackedDeviceCount];
+            trackedDevicePoses = new TrackedDevicePose_t[OpenVR.k_unMaxTrackedDeviceCount];
             TrackedDevicePose = new TrackedDevicePose_t();
             controllerState = new VRControllerState_t();
 
@@ -223,9 +217,9 @@ namespace ValraRa.Extra
                     // Zero predicted seconds asks for the latest pose rather than a predicted
                     // future one.
                     system.GetDeviceToAbsoluteTrackingPose(ETrackingUniverseOrigin.TrackingUniverseStanding, 0,
-                        m_rTrackedDevicePose);
+                        trackedDevicePoses);
 
-                    for (uint i = 0; i < (int)OpenVR.k_unMaxTrackedDeviceCount; i++)
+                    for (uint i = 0; i < OpenVR.k_unMaxTrackedDeviceCount; i++)
                     {
                         if (!system.IsTrackedDeviceConnected(i))
                             continue;
@@ -233,24 +227,20 @@ namespace ValraRa.Extra
                         HmdVector3_t pos;
                         HmdQuaternion_t quat;
 
-                        var nDevice = system.GetTrackedDeviceClass(i);
-                        ETrackedControllerRole trackedControllerRole = system
-                            .GetControllerRoleForTrackedDeviceIndex(i);
-                        switch (nDevice)
+                        var deviceClass = system.GetTrackedDeviceClass(i);
+                        switch (deviceClass)
                         {
                             // Only the HMD updates Position and Rotation. With more than one
                             // connected, the one with the highest index wins each pass.
                             case ETrackedDeviceClass.HMD:
 
                                 pos = GetPosition(
-                                    m_rTrackedDevicePose[i].mDeviceToAbsoluteTracking);
+                                    trackedDevicePoses[i].mDeviceToAbsoluteTracking);
                                 quat = GetRotation(
-                                    m_rTrackedDevicePose[i].mDeviceToAbsoluteTracking);
+                                    trackedDevicePoses[i].mDeviceToAbsoluteTracking);
 
 
-                                var trackingResult = m_rTrackedDevicePose[i].eTrackingResult;
-
-                                Position = new Vector3((double)pos.v0, (double)pos.v1, (double)pos.v2);
+                                Position = new Vector3(pos.v0, pos.v1, pos.v2);
                                 Rotation = ToEulerAngles(quat);
 
                                 break;
