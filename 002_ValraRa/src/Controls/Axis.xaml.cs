@@ -26,7 +26,7 @@ namespace ValraRa.Controls
     /// </summary>
     public partial class Axis : UserControl, INotifyPropertyChanged
     {
-        string _oDate;
+        string _onlineDate;
 
         public string[] ProfileNames { get; set; }
         public string[] InputNames { get; set; }
@@ -34,13 +34,13 @@ namespace ValraRa.Controls
         public string[] OutputNames { get; set; }
 
         public int SelectedProfileIndex { get; set; }
-        public string OnlineDate { get => _oDate; set { _oDate = value; OnPropertyChanged("OnlineDate"); } }
+        public string OnlineDate { get => _onlineDate; set { _onlineDate = value; OnPropertyChanged("OnlineDate"); } }
 
-        OnlineProfileState _oState = OnlineProfileState.UNKNOWN;
+        OnlineProfileState _onlineState = OnlineProfileState.UNKNOWN;
         /// <summary>
         /// Online Profile status. 0 - UNKNOWN, 1 - UPDATED, 2 - OUTDATED
         /// </summary>
-        public OnlineProfileState OnlineState { get => _oState; set { _oState = value; OnPropertyChanged("OnlineState"); } }
+        public OnlineProfileState OnlineState { get => _onlineState; set { _onlineState = value; OnPropertyChanged("OnlineState"); } }
         public ObservableCollection<Profile_Component> Components { get; set; } = new ObservableCollection<Profile_Component>();
 
         private bool shouldCallChanged = true;
@@ -150,9 +150,9 @@ namespace ValraRa.Controls
         //Right click copies the positive multiplier to the negative one
         private void Slider_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            var slider = (Profile_Component)(((Slider)sender).DataContext);
+            var comp = (Profile_Component)(((Slider)sender).DataContext);
             
-            slider.MultiplierNeg = slider.MultiplierPos;
+            comp.MultiplierNeg = comp.MultiplierPos;
             OnPropertyChanged(string.Empty);
         }
 
@@ -173,7 +173,7 @@ namespace ValraRa.Controls
             Components.Insert(Components.IndexOfRow(comp)+1, (Profile_Component)comp.Clone());
         }
 
-        private void Drop(object sender, DragEventArgs e)
+        private void Row_Drop(object sender, DragEventArgs e)
         {
             Profile_Component source = e.Data.GetData("Source") as Profile_Component;
 
@@ -198,7 +198,7 @@ namespace ValraRa.Controls
             }
         }
 
-        private void PreviewMouseMove(object sender, MouseEventArgs e)
+        private void Row_PreviewMouseMove(object sender, MouseEventArgs e)
         {
             if(e.LeftButton == MouseButtonState.Pressed)
             {
@@ -218,7 +218,7 @@ namespace ValraRa.Controls
 
                             // DoDragDrop blocks until the drop finishes, so the tint is cleared
                             // only afterwards.
-                            DragDropEffects de = DragDrop.DoDragDrop(sender as DependencyObject, dragData, DragDropEffects.Move);
+                            DragDrop.DoDragDrop(sender as DependencyObject, dragData, DragDropEffects.Move);
 
                             ((Grid)fe.Parent).Background = new SolidColorBrush(Color.FromArgb(0, 0, 0, 0));
 
@@ -302,7 +302,7 @@ namespace ValraRa.Controls
             // This must run before copying, so constant components are stored with Constant set
             // and Input_index 0. Refresh afterwards remaps them for display again.
             CheckConstants();
-            ProfileManager.Instance.SetProfile(Components.ToList().ConvertAll(x => (Profile_Component)x.Clone()).ToList());
+            ProfileManager.Instance.SetProfile(Components.ToList().ConvertAll(x => (Profile_Component)x.Clone()));
             ProfileManager.Instance.SaveProfile();
             MainWindow.ShowNotification(YawGEAPI.NotificationType.SUCCESS, LanguageDatabase.GetString("saved"));
             CheckOnlineProfile();
@@ -406,11 +406,11 @@ namespace ValraRa.Controls
         {
             var c = (Profile_Component)(((FrameworkElement)sender).DataContext);
             // The dialogs get the game inputs without the appended Constant entry.
-            ProfileConditionWindow pfw = new ProfileConditionWindow(ComponentSource.PLUGINSYS, c.Condition, InputNames.SubArray(0, InputNames.Length - 1));
+            ProfileConditionWindow conditionWindow = new ProfileConditionWindow(ComponentSource.PLUGINSYS, c.Condition, InputNames.SubArray(0, InputNames.Length - 1));
             MainWindow.Instance.Fade(true);
-            pfw.Owner = MainWindow.Instance;
+            conditionWindow.Owner = MainWindow.Instance;
             // ShowDialog blocks until the window closes, so the fade is removed only afterwards.
-            pfw.ShowDialog();
+            conditionWindow.ShowDialog();
             MainWindow.Instance.Fade(false);
         }
 

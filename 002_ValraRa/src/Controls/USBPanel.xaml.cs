@@ -37,16 +37,16 @@ namespace ValraRa.Controls
             // Create new USBComponent with default values
             USBComponent newComp = new USBComponent(0, 0, 1.0f, 1.0f, -0.5f, false, false, -1, 1);
 
-            // Add new USBComponent to MotionExtra instance
+            // Add new USBComponent to USBManager instance
             USBManager.Instance.Components.Add(newComp);
         }
 
         private void Slider_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            var parent = (sender as Slider).DataContext as YawGEAPI.Profile_Component;
+            var comp = (sender as Slider).DataContext as YawGEAPI.Profile_Component;
             // Right-clicking the slider copies the positive multiplier to the negative side so
             // both match.
-            parent.MultiplierNeg = parent.MultiplierPos;
+            comp.MultiplierNeg = comp.MultiplierPos;
             // An empty name signals that all properties changed.
             OnPropertyChanged(string.Empty);
         }
@@ -68,11 +68,11 @@ namespace ValraRa.Controls
 
             var newComp = (USBComponent)comp.Clone();
 
-            // Add new USBComponent to MotionExtra instance
+            // Add new USBComponent to USBManager instance
             USBManager.Instance.Components.Insert(index, newComp);
         }
 
-        private void Drop(object sender, DragEventArgs e)
+        private void Row_Drop(object sender, DragEventArgs e)
         {
             var droppedData = e.Data.GetData("Source") as USBComponent;
             // Make sure there is data to handle
@@ -94,7 +94,7 @@ namespace ValraRa.Controls
             }
         }
 
-        private void PreviewMouseMove(object sender, MouseEventArgs e)
+        private void Row_PreviewMouseMove(object sender, MouseEventArgs e)
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
@@ -110,15 +110,13 @@ namespace ValraRa.Controls
                             DataObject data = new DataObject();
                             // Used for drag / drop feature
                             var parent = sender as FrameworkElement;
-                            var item = (parent.Parent as Grid).Parent as Border;
                             data.SetData("Source", parent.DataContext as YawGEAPI.Profile_Component);
 
                             (parent.Parent as Grid).Background = new SolidColorBrush(Color.FromArgb(100, 100, 100, 150));
 
-                            DragDropEffects de;
                             // DoDragDrop blocks until the drop ends, so the row highlight is
                             // cleared only afterwards.
-                            de = DragDrop.DoDragDrop(sender as DependencyObject, data, DragDropEffects.Move);
+                            DragDrop.DoDragDrop(sender as DependencyObject, data, DragDropEffects.Move);
 
                             (parent.Parent as Grid).Background = new SolidColorBrush(Color.FromArgb(0, 0, 0, 0));
 
@@ -139,9 +137,9 @@ namespace ValraRa.Controls
 
         private void limitChk_Unchecked(object sender, RoutedEventArgs e)
         {
-            var parent = (sender as FrameworkElement).DataContext as YawGEAPI.Profile_Component;
+            var comp = (sender as FrameworkElement).DataContext as YawGEAPI.Profile_Component;
             // Unchecking stores -1 as the limit.
-            parent.Limit = -1.0f;
+            comp.Limit = -1.0f;
         }
 
         private void Save_Click(object sender, RoutedEventArgs e)
