@@ -79,24 +79,24 @@ namespace ValraRa.Controls
                 dispatcherTimer.Interval = TimeSpan.FromSeconds(0.5);
                 dispatcherTimer.Tick += (a, b) =>
                 {
-                    foreach (var Property in Properties2D)
+                    foreach (var property in Properties2D)
                     {
                         // jsonObj is replaced by the receive thread, so each tick shows the latest
                         // snapshot, or 0 before any has arrived.
-                        Property.Value = GetValue(jsonObj, Property.Path);
+                        property.Value = GetValue(jsonObj, property.Path);
                         // A reading is Ok while it stays within 25% of its expected value, e.g. a
                         // motor voltage of 19–29 for 24.
-                        Property.Ok = GetDifferencePercentage(Property.Value, Property.GoodVal) < 25;
+                        property.Ok = GetDifferencePercentage(property.Value, property.GoodVal) < 25;
                         // An empty property name tells WPF bindings that every property of the
                         // item has changed.
-                        Property.OnPropertyChanged(string.Empty);
+                        property.OnPropertyChanged(string.Empty);
                     }
 
-                    foreach (var Property in Properties3D)
+                    foreach (var property in Properties3D)
                     {
-                        Property.Value = GetValue(jsonObj, Property.Path);
-                        Property.Ok = GetDifferencePercentage(Property.Value, Property.GoodVal) < 25;
-                        Property.OnPropertyChanged(string.Empty);
+                        property.Value = GetValue(jsonObj, property.Path);
+                        property.Ok = GetDifferencePercentage(property.Value, property.GoodVal) < 25;
+                        property.OnPropertyChanged(string.Empty);
                     }
 
                     // The third axis is shown only when the device reports its mode as "3D";
@@ -174,30 +174,30 @@ namespace ValraRa.Controls
             Instance = null;
         }
 
-        internal void ParseMessage(string v)
+        internal void ParseMessage(string json)
         {
-            lastSnapshot = v;
-            jsonObj = JsonConvert.DeserializeObject<JObject>(v);
+            lastSnapshot = json;
+            jsonObj = JsonConvert.DeserializeObject<JObject>(json);
         }
 
         /// <summary>
-        /// Walks the JSON along queue, one segment per call. Numeric segments such as "0" index
+        /// Walks the JSON along path, one segment per call. Numeric segments such as "0" index
         /// arrays and all others are object keys. A null or missing step throws a binder exception
         /// and yields 0.
         /// </summary>
-        private dynamic GetValue(dynamic obj, string[] queue, int index = 0)
+        private dynamic GetValue(dynamic obj, string[] path, int index = 0)
         {
             try
             {
-                if (index == queue.Length)
+                if (index == path.Length)
                 {
                     return obj;
                 }
-                if (int.TryParse(queue[index], out int intValue))
+                if (int.TryParse(path[index], out int intValue))
                 {
-                    return GetValue(obj[intValue], queue, ++index);
+                    return GetValue(obj[intValue], path, ++index);
                 }
-                return GetValue(obj[queue[index]], queue, ++index);
+                return GetValue(obj[path[index]], path, ++index);
             }
             catch (Microsoft.CSharp.RuntimeBinder.RuntimeBinderException) { return 0; }
         }

@@ -39,17 +39,17 @@ namespace ValraRa.Controls
         /// </summary>
         public class DashboardRow : INotifyPropertyChanged
         {
-            string _inName;
-            float _val;
+            string _key;
+            float _value;
             public string Key
             {
-                get => _inName;
-                set { _inName = value; OnPropertyChanged(); }
+                get => _key;
+                set { _key = value; OnPropertyChanged(); }
             }
             public float Value
             {
-                get => _val;
-                set { _val = value; OnPropertyChanged(); }
+                get => _value;
+                set { _value = value; OnPropertyChanged(); }
             }
 
             public event PropertyChangedEventHandler? PropertyChanged;
@@ -84,7 +84,7 @@ namespace ValraRa.Controls
         /// ChangeInputs also rebuilds the grids of the instance held here, as well as its own.
         /// </summary>
         public static Dashboard WINDOW { get; internal set; }
-        OxyPlot.Series.LineSeries series1;
+        LineSeries series;
         public PlotModel Model { get; private set; }
         PlotModel plot;
 
@@ -114,8 +114,8 @@ namespace ValraRa.Controls
                 // In design mode no timer is created, so the designer never polls ProfileManager
                 // or MainWindow.
                 var timer = new DispatcherTimer();
-                // 0.05 s gives 20 ticks per second. The chart's x value i/20.0 relies on this rate
-                // to count seconds.
+                // 0.05 s gives 20 ticks per second. The chart's x value sampleIndex/20.0 relies on
+                // this rate to count seconds.
                 timer.Interval = TimeSpan.FromSeconds(0.05);
                 timer.Tick += timer_Tick;
                 timer.Start();
@@ -123,7 +123,7 @@ namespace ValraRa.Controls
             
 
             plot = new PlotModel { Title = "Pitch" };
-            series1 = new LineSeries
+            series = new LineSeries
             {
                 Title = "Pitch",
                 MarkerType = MarkerType.None,
@@ -131,8 +131,8 @@ namespace ValraRa.Controls
             };
             // The series is pre-filled with 100 points and each tick adds one and removes one. It
             // stays a 100-sample window, which is 5 s at 20 Hz.
-            for (int i = 0; i < 100; i++) series1.Points.Add(new DataPoint(0, 0));
-            plot.Series.Add(series1);
+            for (int i = 0; i < 100; i++) series.Points.Add(new DataPoint(0, 0));
+            plot.Series.Add(series);
 
             // The bottom axis is time in seconds, with one major gridline per second.
             plot.Axes.Add(new LinearAxis()
@@ -177,10 +177,9 @@ namespace ValraRa.Controls
             plot.TextColor = OxyColors.White;
         }
         /// <summary>
-        /// Sample counter for the chart's x value. It only advances while in game. The loop
-        /// variables named i below shadow it inside their loops only.
+        /// Sample counter for the chart's x value. It only advances while in game.
         /// </summary>
-        int i = 0;
+        int sampleIndex = 0;
         void timer_Tick(object sender, EventArgs e)
         {
             //Prevent lag if not visible
@@ -220,10 +219,11 @@ namespace ValraRa.Controls
                 }
 
 
-                // At i = 100 the new point sits at x = 5.0 s. Values are rounded to 3 decimals.
-                series1.Points.Add(new DataPoint(i/20.0, (double)MathF.Round(val,3)));
-                series1.Points.RemoveAt(0);
-                i++;
+                // At sampleIndex = 100 the new point sits at x = 5.0 s. Values are rounded to 3
+                // decimals.
+                series.Points.Add(new DataPoint(sampleIndex/20.0, MathF.Round(val,3)));
+                series.Points.RemoveAt(0);
+                sampleIndex++;
                 plot.Axes[0].Minimum = plot.Axes[0].Maximum - 5;
                 // The plot is not redrawn after point changes until this call.
                 plot.InvalidatePlot(true);
@@ -262,7 +262,7 @@ namespace ValraRa.Controls
                 // These three must stay first and in this order, because timer_Tick maps indices
                 // 0-2 to outputs.
                 ChartCombo.AddRange(new string[] { "Output_Yaw", "Output_Pitch", "Output_Roll" });
-                ChartCombo.AddRange((string[])inNames.Clone());
+                ChartCombo.AddRange(inNames);
                 OnPropertyChanged("ChartCombo");
                 for (int i = 0; i < inNames.Length; i++)
                 {

@@ -46,7 +46,7 @@ namespace ValraRa.Controls
         /// Pings go out as broadcasts to port 50010, and replies are read on local port 50050.
         /// </summary>
         private IPEndPoint broadcast = new IPEndPoint(IPAddress.Broadcast, 50010);
-        private IAsyncResult? ar_ = null;
+        private IAsyncResult? pendingReceive = null;
         /// <summary>
         /// This socket is shared by the send thread and the receive callback. TabSelected replaces
         /// it and Disable closes it.
@@ -79,7 +79,7 @@ namespace ValraRa.Controls
                 sendThread = new Thread(SendPing);
                 sendThread.Name = "DiscoveryThread";
                 sendThread.Start();
-                ar_ = udpClient.BeginReceive(Receive, new object());
+                pendingReceive = udpClient.BeginReceive(Receive, new object());
             }
             catch (SocketException)
             {
@@ -105,15 +105,15 @@ namespace ValraRa.Controls
                 // EndReceive overwrites ip with the sender's endpoint.
                 byte[] bytes = udpClient.EndReceive(ar, ref ip);
                 string message = Encoding.ASCII.GetString(bytes);
-                string[] datastr = message.Split(';');
+                string[] fields = message.Split(';');
                 // The ping text is ignored. A reply needs at least five ';' fields, for example
                 // "YAWDEVICE2;a;Seat;b;RESERVED" gives YAW2, "Seat", in game.
-                if (!message.Contains("YAW_CALLING") && datastr.Length > 4)
+                if (!message.Contains("YAW_CALLING") && fields.Length > 4)
                 {
-                    string name = datastr[2];
-                    bool inGame = datastr[4] == "RESERVED";
+                    string name = fields[2];
+                    bool inGame = fields[4] == "RESERVED";
                     // Any type field other than YAWDEVICE2 counts as YAW1.
-                    DeviceType deviceType = datastr[0] == "YAWDEVICE2" ? DeviceType.YAW2 : DeviceType.YAW1;
+                    DeviceType deviceType = fields[0] == "YAWDEVICE2" ? DeviceType.YAW2 : DeviceType.YAW1;
 
                     if (!FoundDevices.ContainsKey(ip))
                     {
@@ -132,7 +132,7 @@ namespace ValraRa.Controls
                 }
                 // The receive is re-armed for each datagram. Without it only the first reply would
                 // be handled.
-                ar_ = udpClient.BeginReceive(Receive, new object());
+                pendingReceive = udpClient.BeginReceive(Receive, new object());
             }
             catch (ObjectDisposedException)
             {
@@ -196,8 +196,8 @@ namespace ValraRa.Controls
             // DataContext is its dictionary KeyValuePair.
             e.Handled = true;
             KeyValuePair<IPEndPoint, DeviceButton> kv = (KeyValuePair < IPEndPoint, DeviceButton>) ((Grid)sender).DataContext;
-            DeviceButton db = kv.Value;
-            MainWindow.Instance.SelectDevice(new YawDevice(db.DeviceType, db.DevName, db.Ip.Address.ToString()));
+            DeviceButton device = kv.Value;
+            MainWindow.Instance.SelectDevice(new YawDevice(device.DeviceType, device.DevName, device.Ip.Address.ToString()));
         }
 
         private void Grid_MouseDown(object sender, MouseButtonEventArgs e)
@@ -216,7 +216,7 @@ namespace ValraRa.Controls
         public bool InGame { get; private set; }
         public string DevName { get; set; }
         public DeviceType DeviceType { get; private set; }
-        private System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
+        private Stopwatch stopwatch = Stopwatch.StartNew();
 
         public DeviceButton()
         {
@@ -228,7 +228,7 @@ namespace ValraRa.Controls
             InGame = inGame;
             DevName = devName;
             DeviceType = deviceType;
-            sw.Start();
+            stopwatch.Start();
         }
 
         /// <summary>
@@ -247,12 +247,12 @@ namespace ValraRa.Controls
                 this.DevName = name;
                 this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("DevName"));
             }
-            sw.Restart();
+            stopwatch.Restart();
         }
 
         internal long GetElapsed()
         {
-            return sw.ElapsedMilliseconds;
+            return stopwatch.ElapsedMilliseconds;
         }
     }
 }

@@ -27,32 +27,32 @@ namespace ValraRa.Controls {
         private void closeBtn_Click(object sender, RoutedEventArgs e) {
             this.Close();
         }
-        public static void Show(string _string, DIALOG_TYPE type, Action<bool>? _yes = null, Action<bool>? _no = null, bool showChkBox = false, bool chkBoxDefault = false, string chkText = "") {
-            Debug.WriteLine("Showing dialog " + _string);
+        public static void Show(string message, DIALOG_TYPE type, Action<bool>? onYes = null, Action<bool>? onNo = null, bool showChkBox = false, bool chkBoxDefault = false, string chkText = "") {
+            Debug.WriteLine("Showing dialog " + message);
             Application.Current.Dispatcher.Invoke(() => {
                 FlashWindow.Start(MainWindow.Instance);
                 MainWindow.Instance.Fade(true);
                 MainWindow.Instance.Activate();
 
-                yes = _yes;
-                no = _no;
-                var dia = new ValraRa.Controls.Dialog();
-                dia.text.Text = _string;
-                dia.chkBox.Content = chkText;
-                dia.chkBox.Visibility = showChkBox ? Visibility.Visible : Visibility.Collapsed;
-                dia.chkBox.IsChecked = chkBoxDefault;
+                yes = onYes;
+                no = onNo;
+                var dialog = new Dialog();
+                dialog.text.Text = message;
+                dialog.chkBox.Content = chkText;
+                dialog.chkBox.Visibility = showChkBox ? Visibility.Visible : Visibility.Collapsed;
+                dialog.chkBox.IsChecked = chkBoxDefault;
                 if(type == DIALOG_TYPE.INFO) {
-                    dia.yesBtn.Visibility = Visibility.Collapsed;
-                    dia.noBtn.Visibility = Visibility.Collapsed;
-                    dia.closeBtn.Visibility = Visibility.Visible;
+                    dialog.yesBtn.Visibility = Visibility.Collapsed;
+                    dialog.noBtn.Visibility = Visibility.Collapsed;
+                    dialog.closeBtn.Visibility = Visibility.Visible;
                 } else {
-                    dia.yesBtn.Visibility = Visibility.Visible;
-                    dia.noBtn.Visibility = Visibility.Visible;
-                    dia.closeBtn.Visibility = Visibility.Collapsed;
+                    dialog.yesBtn.Visibility = Visibility.Visible;
+                    dialog.noBtn.Visibility = Visibility.Visible;
+                    dialog.closeBtn.Visibility = Visibility.Collapsed;
                 }
-                dia.Topmost = true;
-                dia.Owner = MainWindow.Instance;
-                dia.ShowDialog();
+                dialog.Topmost = true;
+                dialog.Owner = MainWindow.Instance;
+                dialog.ShowDialog();
                 MainWindow.Instance.Fade(false);
                 FlashWindow.Stop(MainWindow.Instance);
             });

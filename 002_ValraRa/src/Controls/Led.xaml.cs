@@ -74,8 +74,8 @@ namespace ValraRa.Controls {
         }
 
         private void AudioButton_Click(object sender, RoutedEventArgs e) {
-            AudioLED al = new AudioLED();
-            al.Show();
+            AudioLED audioLed = new AudioLED();
+            audioLed.Show();
         }
     }
 }

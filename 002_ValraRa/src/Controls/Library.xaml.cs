@@ -107,7 +107,7 @@ namespace ValraRa.Controls {
 
         private void MenuItem_Clicked(object sender, RoutedEventArgs e) {
             MenuItem menuItem = sender as MenuItem;
-            Lazy<Game, GameMetaData> plugin = (Lazy<Game, GameMetaData>)((FrameworkElement)menuItem).DataContext;
+            Lazy<Game, GameMetaData> plugin = (Lazy<Game, GameMetaData>)menuItem.DataContext;
             string name = plugin.Metadata.Name.ToLower();
             if(!HiddenPlugins.Contains(name))
                 HiddenPlugins.Add(name);
@@ -120,7 +120,7 @@ namespace ValraRa.Controls {
 
         private void Favorite_Click(object sender, RoutedEventArgs e) {
             MenuItem menuItem = sender as MenuItem;
-            Lazy<Game, GameMetaData> plugin = (Lazy<Game, GameMetaData>)((FrameworkElement)menuItem).DataContext;
+            Lazy<Game, GameMetaData> plugin = (Lazy<Game, GameMetaData>)menuItem.DataContext;
             string name = plugin.Metadata.Name.ToLower();
             Settings.Instance.FavoriteGame = name;
             FilteredOptions.View.Refresh();

@@ -68,9 +68,9 @@ namespace ValraRa.Controls {
             DialogResult pathRes = DialogResult.OK;
             
             if(steamInstallStr != null) {
-                Controls.Dialog.Show($"Is this the right SteamVR drivers path? \n {steamPath}", DIALOG_TYPE.YES_NO, _yes: (a) => {
+                Controls.Dialog.Show($"Is this the right SteamVR drivers path? \n {steamPath}", DIALOG_TYPE.YES_NO, onYes: (a) => {
                     InstallDrivers(steamPath);
-                }, _no: (a) => {
+                }, onNo: (a) => {
                         using (var fbd = new FolderBrowserDialog()) {
                             fbd.Description = "Please select SteamVR drivers Path (Steam/steamapps/common/steamVR/drivers)";
                             fbd.ShowNewFolderButton = false;
@@ -120,14 +120,14 @@ namespace ValraRa.Controls {
 
                         wc.DownloadFile(driverLink, tempPath);
 
-                        var process = new ProcessStartInfo {
+                        var startInfo = new ProcessStartInfo {
                             FileName = tempPath,
                             UseShellExecute = true,
                             Verb = "runas",
                             WindowStyle = ProcessWindowStyle.Normal
                         };
                         try {
-                            using (Process proc = Process.Start(process)) {
+                            using (Process proc = Process.Start(startInfo)) {
                                 proc.WaitForExit();
                             }
                         } catch (Win32Exception) {
@@ -143,7 +143,7 @@ namespace ValraRa.Controls {
                         File.Delete(tempPath);
                     } catch (UnauthorizedAccessException) {
                         this.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() => {
-                            Controls.Dialog.Show("No permission to install drivers. Restart with admin privileges?", DIALOG_TYPE.YES_NO, _yes: (a) => {
+                            Controls.Dialog.Show("No permission to install drivers. Restart with admin privileges?", DIALOG_TYPE.YES_NO, onYes: (a) => {
                                 Program.RestartApp(true);
                             });
                         }));
